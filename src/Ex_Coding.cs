@@ -1,0 +1,52 @@
+using System;
+using System.Text;
+using System.Runtime.CompilerServices;
+
+namespace SharpExModule
+{
+    public static class Ex_Coding
+    {
+        /// <summary>
+        /// GB2312 -&gt; UTF8
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string GB2312ToUTF8(this string lpString)
+        {
+            // The string is turned into bytes with the system code page before conversion and read
+            // back with it afterwards, so the result depends on that code page.
+            byte[] TempByte = Encoding.Convert(Encoding.GetEncoding("GB2312"), Encoding.GetEncoding("UTF-8"), Encoding.Default.GetBytes(lpString));
+            return Encoding.Default.GetString(TempByte);
+        }
+
+        /// <summary>
+        /// GB2312 -&gt; UTF8
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static byte[] GB2312ToUTF8(this byte[] lpByte)
+        {
+            // Encoding.Convert decodes the bytes as GB2312 and encodes them as UTF-8.
+            return Encoding.Convert(Encoding.GetEncoding("GB2312"), Encoding.GetEncoding("UTF-8"), lpByte);
+        }
+
+        /// <summary>
+        /// UTF8 -&gt; GB2312
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string UTF8ToGB2312(this string lpString)
+        {
+            // As in GB2312ToUTF8, the bytes going in and the text coming out both use the system
+            // code page.
+            byte[] TempByte = Encoding.Convert(Encoding.GetEncoding("UTF-8"), Encoding.GetEncoding("GB2312"), Encoding.Default.GetBytes(lpString));
+            return Encoding.Default.GetString(TempByte);
+        }
+
+        /// <summary>
+        /// UTF8 -&gt; GB2312
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static byte[] UTF8ToGB2312(this byte[] lpByte)
+        {
+            return Encoding.Convert(Encoding.GetEncoding("UTF-8"), Encoding.GetEncoding("GB2312"), lpByte);
+        }
+    }
+}

@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.IO;
+using System.Security.Cryptography;
+
+namespace SharpExModule
+{
+    public static class Ex_Encryption
+    {
+        /// <summary>
+        /// 3DES加密
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static String Encrypt3Des(this String encryStr, String key)
+        {
+            try
+            {
+                byte[] keyArray;
+                byte[] toEncryptArray = Encoding.Default.GetBytes(encryStr);
+                MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+                keyArray = md5.ComputeHash(Encoding.Default.GetBytes(key));
+                byte[] IV = keyArray;
+                MemoryStream memoryStream = new MemoryStream();
+                String strResult;
+                using (TripleDESCryptoServiceProvider tDESalg = new TripleDESCryptoServiceProvider())
+                {
+                    tDESalg.Mode = CipherMode.ECB;
+                    using (CryptoStream encryptStream = new CryptoStream(memoryStream, tDESalg.CreateEncryptor(keyArray, IV), CryptoStreamMode.Write))
+                    {
+                        encryptStream.Write(toEncryptArray, 0, toEncryptArray.Length);
+                        encryptStream.FlushFinalBlock();
+                        encryptStream.Close();
+                    }
+                }
+                strResult = Convert.ToBase64String(memoryStream.ToArray());
+                memoryStream.Close();
+
+                return strResult;
+            }
+            catch (Exception)
+            {
+                return encryStr;
+            }
+
+        }
+
+        /// <summary>
+        /// 3DES密文解密
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static String Decrypt3Des(this String decryStr, String key)
+        {
+            try
+            {
+                byte[] keyArray;
+                byte[] toDecryptArray = Convert.FromBase64String(decryStr);
+                MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+                keyArray = md5.ComputeHash(Encoding.Default.GetBytes(key));
+                byte[] IV = keyArray;
+                MemoryStream memoryStream = new MemoryStream();
+                using (TripleDESCryptoServiceProvider tDESalg = new TripleDESCryptoServiceProvider())
+                {
+                    tDESalg.Mode = CipherMode.ECB;
+                    using (CryptoStream encryptStream = new CryptoStream(memoryStream, tDESalg.CreateDecryptor(keyArray, IV), CryptoStreamMode.Write))
+                    {
+                        encryptStream.Write(toDecryptArray, 0, toDecryptArray.Length);
+                        encryptStream.FlushFinalBlock();
+                        encryptStream.Close();
+                    }
+                }
+                string strResult = Encoding.Default.GetString(memoryStream.ToArray());
+                memoryStream.Close();
+                return strResult;
+            }
+            catch (Exception)
+            {
+                return decryStr;
+            }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static string Md5(string str)
+        {
+            MD5 md5 = new MD5CryptoServiceProvider();
+            byte[] buff = System.Text.Encoding.UTF8.GetBytes(str);
+            byte[] result = md5.ComputeHash(buff);
+            string result1 = "";
+            for (int i = 0; i < result.Length; i++)
+            {
+                result1 += result[i].ToString("x2");
+            }
+            return result1;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static string Md5(byte[] inputBytes)
+        {
+            MD5 md5 = new MD5CryptoServiceProvider();
+            byte[] buff = md5.ComputeHash(inputBytes, 0, inputBytes.Length);
+            StringBuilder sb = new StringBuilder();
+            foreach (var b in buff)
+            {
+                sb.AppendFormat("{0:x2}", b);
+            }
+            return sb.ToString();
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static string BytesToHexString(byte[] bytes)
+        {
+            string hString = "";
+            if (bytes != null)
+                for (int i = 0; i < bytes.Length; i++)
+                {
+                    hString += bytes[i].ToString("x2");
+                }
+            return hString;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static byte[] HexStringToBytes(string str)
+        {
+            str = str.Replace("-", "");
+            if (str.Length % 2 != 0)
+            {
+                str += "-";
+            }
+
+            byte[] returnBytes = new byte[str.Length / 2];
+            for (int i = 0; i < returnBytes.Length; i++)
+            {
+                returnBytes[i] = Convert.ToByte(str.Substring(i * 2, 2), 16);
+            }
+            return returnBytes;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static string EasyEncryptString(this string str, string pass, Encoding encoding = null)
+        {
+            if (encoding == null)
+            {
+                encoding = Encoding.UTF8;
+            }
+
+            byte[] chars = encoding.GetBytes(str);
+            List<byte> charsEncry = new List<byte>();
+
+            for (int i = 0; i < chars.Length; i++)
+            {
+                byte b = (byte)(chars[i] ^ 3600);
+                charsEncry.Add(b);
+            }
+
+            string passmd5 = Md5(pass).Substring(2, 9);
+            return BytesToHexString(charsEncry.ToArray()) + passmd5.ToUpper();
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static string EasyDecryptString(this string str, string pass, Encoding encoding = null)
+        {
+            if (encoding == null)
+            {
+                encoding = Encoding.UTF8;
+            }
+
+            string passmd5 = Md5(pass).Substring(2, 9).ToUpper();
+            if (!str.EndsWith(passmd5))
+            {
+                return "";
+            }
+
+            byte[] chars = HexStringToBytes(str.Substring(0, str.Length - 9));
+            List<byte> charsDecry = new List<byte>();
+
+            for (int i = 0; i < chars.Length; i++)
+            {
+                byte b = (byte)(chars[i] ^ 3600);
+                charsDecry.Add(b);
+            }
+            return encoding.GetString(charsDecry.ToArray());
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Windows.Forms;
+
+namespace SharpExModule
+{
+    public static class Ex_Form
+    {
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static void ControlsRounded(IntPtr hwnd, int controlsWidth, int controlsHeight, int roundWidth, int roundHeight)
+        {
+            IntPtr ptr = Ex_WinDllApi.CreateRoundRectRgn(0, 0, controlsWidth, controlsHeight, roundWidth, roundHeight);
+            Ex_WinDllApi.SetWindowRgn(hwnd, ptr, true);
+            Ex_WinDllApi.DeleteObject(ptr);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static void PerformDelegate(Control controls, Action action)
+        {
+            controls.Invoke(new EventHandler((x, y) => { action(); }));
+        }
+    }
+}

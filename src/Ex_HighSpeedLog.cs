@@ -1,0 +1,276 @@
+using System;
+using System.Threading;
+using System.IO;
+using System.Windows.Forms;
+
+namespace SharpExModule
+{
+    public class Ex_HighSpeedLog
+    {
+        private FileStream fileWriter = null;
+        private readonly object fileLock = new object();
+        private string myLogFile = null;
+        private string myDateTimeFormat = "yyyy-MM-dd HH:mm:ss.fff";
+        private string myPrefixChar = " ";
+        private UInt32 myBufferSize = 1024 * 4;
+        private string myLineEndChar = "\r\n";
+        private ulong logCount = 0;
+        private Thread logThread = null;
+        private bool enableLogDirectory = false;
+        private string logDirectory = Application.StartupPath + "\\Log";
+
+        /// <summary>
+        /// 日志文件保存路径
+        /// </summary>
+        public string LogFile
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get { return myLogFile; }
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            set { myLogFile = value; }
+        }
+
+        public string DateTimeFormat
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get { return myDateTimeFormat; }
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            set { myDateTimeFormat = value; }
+        }
+
+        public string PrefixChar
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get { return myPrefixChar; }
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            set { myPrefixChar = value; }
+        }
+
+        /// <summary>
+        /// 日志缓冲区(默认4KB)
+        /// </summary>
+        public UInt32 BufferSize
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get { return myBufferSize; }
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            set { myBufferSize = value; }
+        }
+
+        public string LineEndChar
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get { return myLineEndChar; }
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            set { myLineEndChar = value; }
+        }
+
+        public bool EnableLogDirectory
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get { return enableLogDirectory; }
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            set { enableLogDirectory = value; }
+        }
+
+        public string LogDirectory
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get { return logDirectory; }
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            set
+            {
+                logDirectory = value.Trim();
+                if (string.IsNullOrEmpty(logDirectory) || logDirectory.Length < 4)
+                {
+                    logDirectory = Application.StartupPath + "\\Log";
+                }
+
+                string fn1 = logDirectory.Substring(0, 3);
+                string fn2 = logDirectory.Substring(3, logDirectory.Length - 3);
+                logDirectory = fn1 + Path.Combine(fn2.Split('\\')) + "\\";
+                if (Directory.Exists(logDirectory) == false)
+                {
+                    Directory.CreateDirectory(logDirectory);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Ex_HighSpeedLog 构造方法
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public Ex_HighSpeedLog()
+        {
+            logDirectory = Application.StartupPath + "\\Log";
+            myLogFile = Application.StartupPath + "\\Log\\log.txt";
+        }
+
+        /// <summary>
+        /// Ex_HighSpeedLog 构造方法
+        /// </summary>
+        /// <param name="logFile">日志文件路径</param>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public Ex_HighSpeedLog(string logFile)
+        {
+            logDirectory = Application.StartupPath + "\\Log";
+            myLogFile = logFile;
+        }
+
+        /// <summary>
+        /// Ex_HighSpeedLog 构造方法
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public Ex_HighSpeedLog(string logFile, string dateTimeFormat)
+        {
+            logDirectory = Application.StartupPath + "\\Log";
+            myLogFile = logFile;
+            myDateTimeFormat = dateTimeFormat;
+        }
+
+        /// <summary>
+        /// Ex_HighSpeedLog 构造方法
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public Ex_HighSpeedLog(string logFile, string dateTimeFormat, string prefixChar)
+        {
+            logDirectory = Application.StartupPath + "\\Log";
+            myLogFile = logFile;
+            myDateTimeFormat = dateTimeFormat;
+            myPrefixChar = prefixChar;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public bool OpenLog()
+        {
+            if (fileWriter == null)
+            {
+                try
+                {
+                    if (enableLogDirectory)
+                    {
+                        string logFile = logDirectory + DateTime.Now.ToString("yyyyMMdd") + ".txt";
+                        if (myLogFile != logFile)
+                        {
+                            if (fileWriter != null)
+                            {
+                                fileWriter.Flush();
+                                fileWriter.Close();
+                                fileWriter = null;
+                            }
+                            if (Directory.Exists(logDirectory) == false)
+                            {
+                                Directory.CreateDirectory(logDirectory);
+                            }
+                            myLogFile = logFile;
+                        }
+                    }
+
+                    fileWriter = new FileStream(myLogFile, FileMode.Append, FileAccess.Write, FileShare.Read, (int)myBufferSize);
+                    if (logThread == null)
+                    {
+                        logThread = new Thread(LogWriterThread);
+                        logThread.IsBackground = true;
+                        logThread.Start();
+                    }
+                }
+                catch (Exception)
+                {
+                    fileWriter = null;
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void ColseLog()
+        {
+            if (OpenLog())
+            {
+                fileWriter.Flush();
+                fileWriter.Close();
+                fileWriter = null;
+            }
+            try
+            {
+                logThread.Abort();
+                logThread = null;
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void LogWriterThread()
+        {
+            ulong last = 0;
+            while (true)
+            {
+                if (logCount == last && logCount > 0 && fileWriter != null)
+                {
+                    logCount = 0;
+                    fileWriter.Flush();
+                }
+
+                last = logCount;
+                if (enableLogDirectory)
+                {
+                    string logFile = logDirectory + DateTime.Now.ToString("yyyyMMdd") + ".txt";
+                    if (myLogFile != logFile)
+                    {
+                        lock (fileLock)
+                        {
+                            if (fileWriter != null)
+                            {
+                                fileWriter.Flush();
+                                fileWriter.Close();
+                                fileWriter = null;
+                            }
+
+                            myLogFile = logFile;
+                            this.OpenLog();
+                        }
+                    }
+                }
+
+                Thread.Sleep(200);
+            }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public bool WriteLineLog(string log)
+        {
+            if (OpenLog())
+            {
+                string time = DateTime.Now.ToString(myDateTimeFormat) + myPrefixChar;
+                byte[] buff = System.Text.Encoding.UTF8.GetBytes(time + log + myLineEndChar);
+                lock (fileLock)
+                {
+                    fileWriter.Write(buff, 0, buff.Length);
+                }
+                logCount++;
+                return true;
+            }
+            return false;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public bool WriteLog(string log)
+        {
+            if (OpenLog())
+            {
+                byte[] buff = System.Text.Encoding.UTF8.GetBytes(log);
+                lock (fileLock)
+                {
+                    fileWriter.Write(buff, 0, buff.Length);
+                }
+                logCount++;
+                return true;
+            }
+            return false;
+        }
+    }
+}

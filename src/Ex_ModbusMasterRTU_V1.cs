@@ -1,0 +1,887 @@
+using System;
+using System.Collections.Generic;
+using System.IO.Ports;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+
+namespace SharpExModule
+{
+    public class Ex_ModbusMasterRTU_V1
+    {
+        private SerialPort serialPort;
+
+        private int dataReadTimeout;
+
+        private string lastErrorMessage;
+        public string LastErrorMessage
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return lastErrorMessage;
+            }
+
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Ex_ModbusMasterRTU_V1()
+        {
+            serialPort = new SerialPort();
+            dataReadTimeout = 500;
+            lastErrorMessage = "";
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void SetDataReadTimeout(int Timeout) //Set the timeout of reading data from modbus port.
+        {
+            dataReadTimeout = Timeout;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void SetLastError(string message) //输出log为String，输入
+        {
+            lastErrorMessage = message;
+
+            Trace.WriteLine(message);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool OpenPort(string portName, int baudRate, Parity parity, int databits, StopBits stopBits) //open modbus port
+        {
+            if (serialPort.IsOpen)
+            {
+                return true;
+            }
+            try
+            {
+                serialPort.PortName = portName;
+                serialPort.BaudRate = baudRate;
+                serialPort.Parity = parity;
+                serialPort.DataBits = databits;
+                serialPort.StopBits = stopBits;
+                serialPort.ReadTimeout = 1000;
+                serialPort.WriteTimeout = 1000;
+                serialPort.Open();
+
+                SetLastError("打开端口成功");
+                return true;
+            }
+            catch (Exception e)
+            {
+                SetLastError("打开端口失败：" + e.Message );
+            }
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool ClosePort() //close modbus port
+        {
+            if (serialPort.IsOpen)
+            {
+                try
+                {
+                    serialPort.Close();
+                    SetLastError("关闭串口成功");
+
+                    return true;
+                }
+                catch (Exception e)
+                {
+                    SetLastError("关闭端口失败：" + e.Message );
+                }
+                return false;
+            }
+            else
+            {
+                return true;
+            }
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public byte[] ReadDateToEnd() //input Received data of modbus port.
+        {
+            if(!serialPort.IsOpen)
+            {
+                SetLastError("串口未打开");
+                return new byte[0];
+            }
+            byte[] duXieRes = new byte[serialPort.BytesToRead];
+            serialPort.Read(duXieRes, 0, duXieRes.Length);
+            return duXieRes;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public byte[] ReadDate(int byteCount, int timeOut) //input Received data of modbus port.
+        {
+            List<byte> duXieRes = new List<byte>();
+            Stopwatch timeoutChaoShi = new Stopwatch();
+            timeoutChaoShi.Start();
+            if (!serialPort.IsOpen)
+            {
+                SetLastError("串口未打开");
+                return new byte[0];
+            }
+
+            // Callers compare the returned length with the expected one, so a short result is the
+            // signal for a timeout.
+            while (duXieRes.Count < byteCount)
+            {
+                try
+                {
+                    duXieRes.Add((byte)serialPort.ReadByte());
+                }
+                catch
+                {
+
+                }
+
+                if(timeoutChaoShi.Elapsed.TotalMilliseconds >= timeOut)
+                {
+                    SetLastError("读取数据已超时");
+                    break;
+                }
+            }
+
+            timeoutChaoShi.Stop();
+
+            return duXieRes.ToArray();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool WriteLine(string data) //输入字符串，发送字符串
+        {
+            lastErrorMessage = "";
+            if (!serialPort.IsOpen)
+            {
+                SetLastError("串口未打开");
+                return false;
+            }
+            try
+            {
+                serialPort.WriteLine(data);
+
+                return true;
+            }
+            catch (Exception e)
+            {
+                SetLastError("发送数据失败：" + e.Message );
+            }
+            return false;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool Write(string data) //输入字符串，发送字符串
+        {
+            if (!serialPort.IsOpen)
+            {
+                SetLastError("串口未打开");
+                return false;
+            }
+            try
+            {
+                serialPort.Write(data);
+
+                return true;
+            }
+            catch (Exception e)
+            {
+                SetLastError("发送数据失败：" + e.Message );
+            }
+            return false;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool Write(byte[] buffer, int offset, int count) //输入字节数组，发送字节数据
+        {
+            if (!serialPort.IsOpen)
+            {
+                SetLastError("串口未打开");
+                return false;
+            }
+            try
+            {
+                serialPort.Write(buffer, offset, count);
+
+                return true;
+            }
+            catch (Exception e)
+            {
+                SetLastError("发送数据失败：" + e.Message );
+            }
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool EmptyInputBuffer()
+        {
+            if (!serialPort.IsOpen)
+            {
+                SetLastError("串口未打开");
+                return false;
+            }
+            try
+            {
+                serialPort.DiscardInBuffer();
+                return true;
+            }
+            catch (Exception e)
+            {
+                SetLastError("情况接收缓存失败：" + e.Message );
+            }
+            return false;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool EmptyOutputBuffer()
+        {
+            if (!serialPort.IsOpen)
+            {
+                SetLastError("串口未打开");
+                return false;
+            }
+            try
+            {
+                serialPort.DiscardOutBuffer();
+                return true;
+            }
+            catch (Exception e)
+            {
+                SetLastError("清空发送缓存失败：" + e.Message );
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Computes the Modbus CRC-16 (start 0xFFFF, reflected polynomial 0xA001) over every byte
+        /// except the last two, which are the CRC slot. It writes the low byte to date[0] and the
+        /// high byte to date[1], the order used on the wire. It returns false without touching date
+        /// when date has fewer than 2 bytes or bytes has 2 or fewer.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool CalculateCrc(byte[] bytes, ref byte[] date)
+        {
+            //0XFFFF
+            ushort s_xor = 0xFFFF;
+            byte low = 0xFF;
+            byte high = 0xFF;
+            if(date.Length <= 1)
+            {
+                return false;
+            }
+            if(bytes.Length - 2<=0)
+            {
+                return false;
+            }
+            for (int i = 0; i < bytes.Length - 2; i++)
+            {
+                s_xor = (ushort)(s_xor ^ bytes[i]);
+                for (int j = 0; j < 8; j++)//再循环8次
+                {
+                    ushort s_flag = (ushort)(s_xor & 1);
+                    s_xor = (ushort)(s_xor >> 1 & 0x7FFF);
+                    if (s_flag == 1)
+                    {
+                        s_xor = (ushort)(s_xor ^ 0XA001);
+                    }
+                }
+            }
+
+            date[1] = high = (byte)((s_xor >> 8) & 0xFF);
+            date[0] = low = (byte)(s_xor & 0xFF);
+
+            return true;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private byte[] ShortToBytes(Int16 i)
+        {
+            String value = "";
+            List<byte> huanChongQu = new List<byte>();
+            try
+            {
+                value = Convert.ToString(i, 16);
+            }
+            catch (Exception)
+            {
+            }
+            // Pads an odd digit count to even, so "5" becomes "05". One pad is always enough, so
+            // the loop exits after one pass.
+            while ((value.Length % 2) == 1)
+            {
+                value = 0 + value;//为了确保存储两字节，凑足两个位。
+                break; //一定会跳，只是下一次再判断的时候往往是偶数位了
+            }
+            for (int j = 0; j < value.Length / 2; j++)
+            {
+                huanChongQu.Add((byte)Convert.ToInt32(value.Substring(j * 2, 2), 16));
+            }
+            return huanChongQu.ToArray();
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private String ByteToHex(int i)
+        {
+            String value = "00";
+            try
+            {
+                value = Convert.ToString(i, 16);
+                if (value.Length == 1)
+                {
+                    value = 0 + value;//为了确保存储两字节，只有一个数就补0。
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void BuildFrame(byte id, byte func, UInt16 address, UInt16 value, ref byte[] td)
+        {
+            byte[] crcBytes = new byte[2];
+            td[0] = id; td[1] = func; td[2] = (byte)(address >> 8); td[3] = (byte)address;
+            if (func == 0x10 || func == 0x03 || func == 0x01 || func == 0x02 || func == 0x0F || func == 0x04)
+            {
+                td[4] = (byte)(value >> 8); td[5] = (byte)value;
+            }
+            CalculateCrc(td, ref crcBytes);
+            td[td.Length - 2] = crcBytes[0];
+            td[td.Length - 1] = crcBytes[1];
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool CheckCrc(byte[] date)
+        {
+            if (date.Length <= 1)
+            {
+                return false;
+            }
+
+            byte[] crc;
+            crc = new byte[2];
+
+            CalculateCrc(date, ref crc);
+            if (crc[0] == date[date.Length - 2] && crc[1] == date[date.Length - 1])
+            {
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Writes one holding register with function 0x06. The slave should echo the 8-byte
+        /// request, so only the reply's length and CRC are checked, not its content.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool Write0x06(byte address, UInt16 start, Int16 values)//功能码：0x06写单个寄存器。例SF06(address,addr,value)。
+        {
+            //判断串口是否打开
+            if (!serialPort.IsOpen)
+            {
+                SetLastError("串口未打开");
+                return false;
+            }
+            // Stale bytes left in the input buffer would otherwise be read as the start of this
+            // reply and break the length and CRC checks.
+            EmptyInputBuffer();
+            EmptyOutputBuffer();
+            byte[] sendDate = new byte[8];
+            byte[] datetime;
+            byte[] tempValue;
+            // ShortToBytes returns a single byte for values below 0x100 (5 gives {0x05}), so only
+            // a two-byte result is copied directly. Otherwise the value is split by shifts, which
+            // gives the same big-endian layout (5 gives 0x00, 0x05).
+            tempValue = ShortToBytes(values);
+            if (tempValue.Length == 2)
+            {
+                sendDate[4] = tempValue[0];
+                sendDate[5] = tempValue[1];
+            }
+            else
+            {
+                sendDate[4] = (byte)(values >> 8);
+                sendDate[5] = (byte)values;
+            }
+
+            // Value 0 is passed on purpose: BuildFrame leaves bytes 4 and 5 alone for function
+            // 0x06, so the value placed above survives.
+            BuildFrame(address, 06, start, 0, ref sendDate);
+
+            try
+            {
+                Write(sendDate, 0, sendDate.Length);
+                //读取数据
+                datetime = ReadDate(8, dataReadTimeout);
+                if (datetime.Length != 8)
+                {
+                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 8, datetime.Length));
+                    return false;
+                }
+            }
+            catch (Exception ex)
+            {
+                SetLastError("读取失败：" + ex.Message );
+                return false;
+            }
+            //CRC校验
+            if (CheckCrc(datetime))
+            {
+                return true;
+            }
+
+            SetLastError("读取数据校验失败");
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool Write0x10(byte address, UInt16 start, Int16[] values)//功能码：0x10连续写多个寄存器。例：SF10(address.addr，values)
+        {
+            UInt16 len = (UInt16)values.Length;
+            //判断串口是否打开
+            if (!serialPort.IsOpen)
+            {
+                SetLastError("串口未打开");
+                return false;
+            }
+            EmptyInputBuffer();
+            EmptyOutputBuffer();
+            byte[] sendDate = new byte[9 + 2 * len];
+            // The byte count is cast to a byte, so it only matches the data when there are at most
+            // 127 registers.
+            sendDate[6] = (byte)(len * 2);
+            byte[] datetime;
+            byte[] tempValue;
+            for (int i = 0; i < len; i++)
+            {
+                tempValue = ShortToBytes(values[i]);
+                if(tempValue.Length == 2)
+                {
+                    sendDate[7 + 2 * i] = (byte)tempValue[0]; sendDate[8 + 2 * i] = tempValue[1];
+                }
+                else
+                {
+                    sendDate[7 + 2 * i] = (byte)(values[i] >> 8); sendDate[8 + 2 * i] = (byte)values[i];
+                }
+            }
+            BuildFrame(address, 0x10, start, len, ref sendDate);
+
+            try
+            {
+                Write(sendDate, 0, sendDate.Length);
+                //读取数据
+                datetime = ReadDate(8, dataReadTimeout);
+                //判断是否读取正确
+                if (datetime.Length != 8)
+                {
+                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 8, datetime.Length));
+                    return false;
+                }
+            }
+            catch (Exception ex)
+            {
+                SetLastError("读取数据失败：" + ex.Message );
+                return false;
+            }
+            if (CheckCrc(datetime))
+            {
+                return true;
+            }
+
+            SetLastError("读取数据校验失败");
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool Write0x0F(byte address, UInt16 start, bool[] values) //功能码：0x0F连续写多个线圈。例：SF0F(address.addr，values)
+        {
+            UInt16 len = (UInt16)values.Length;
+
+            if (!serialPort.IsOpen)
+            {
+                SetLastError("串口未打开");
+                return false;
+            }
+
+            EmptyInputBuffer();
+
+            EmptyOutputBuffer();
+            // Integer division, so this is a ceiling of length / 8. 10 coils give 1, then the
+            // increment gives 2; 16 give exactly 2.
+            double byteCount = values.Length / 8;
+            if (values.Length % 8 == 0)
+            {
+                byteCount = values.Length / 8;
+            }
+            else
+            {
+                byteCount++;
+            }
+
+            byte[] sendDate = new byte[7 + (int)byteCount + 2];
+            byte[] datetime;
+            byte[] tempValue;
+            tempValue = ShortToBytes((Int16)byteCount);
+
+            sendDate[6] = tempValue[0];
+
+            String str = "";
+            int index = 7;
+            // Runs one step past the last coil so a final partial group is flushed. Bits are
+            // prepended, making the first coil of each group its least significant bit.
+            for (int i = 0; i <= values.Length; i++)
+            {
+                if(i%8==0&& str != "")
+                {
+                    byte[] tempbytes = ShortToBytes((Int16)Convert.ToInt32(str, 2));
+                    sendDate[index] = tempbytes[0];
+                    index++;
+                    str = "";
+                }
+                // When the count is a multiple of 8 this writes a "0" byte at index 7 + byteCount.
+                // That is the first CRC byte, which BuildFrame overwrites afterwards.
+                if (i >= values.Length)
+                {
+                    if(str == "")
+                    {
+                        str = "0";
+                    }
+                    byte[] tempbytes = ShortToBytes((Int16)Convert.ToInt32(str, 2));
+                    sendDate[index] = tempbytes[0];
+                    break;
+                }
+                str = ((values[i] == true) ? "1" : "0") + str;
+            }
+            // len goes into bytes 4 and 5 as the coil quantity, and byte 6 already holds the data
+            // byte count.
+            BuildFrame(address, 0x0F, start, len, ref sendDate);
+            try
+            {
+                Write(sendDate, 0, sendDate.Length);
+                //读取数据
+                datetime = ReadDate(8, dataReadTimeout);
+                if (datetime.Length != 8)
+                {
+                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 8, datetime.Length));
+                    return false;
+                }
+            }
+            catch (Exception ex)
+            {
+                SetLastError("读取数据失败：" + ex.Message );
+                return false;
+            }
+            if (CheckCrc(datetime))
+            {
+                return true;
+            }
+
+            SetLastError("读取数据校验失败");
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool Write0x05(byte address, UInt16 start, bool values) //功能码：0x05 写单个线圈。例：SF05(address,addr,value)。
+        {
+            //判断串口是否打开
+            if (!serialPort.IsOpen)
+            {
+                SetLastError("串口未打开");
+                return false;
+            }
+            EmptyInputBuffer();
+            EmptyOutputBuffer();
+            byte[] sendDate = new byte[8];
+            byte[] datetime;//自定义数据包
+
+            byte[] tempValue;
+            if (values == true)
+            {
+                tempValue = ShortToBytes((Int16)(0x00FF));
+            }
+            else
+            {
+                tempValue = ShortToBytes((Int16)(0x0000));
+            }
+
+            sendDate[4] = tempValue[0];
+
+            BuildFrame(address, 0x05, start, 0, ref sendDate);
+            try
+            {
+                Write(sendDate, 0, sendDate.Length);
+                //读取数据
+                datetime = ReadDate(8, dataReadTimeout);
+                if (datetime.Length != 8)
+                {
+                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 8, datetime.Length));
+                    return false;
+                }
+            }
+            catch (Exception ex)
+            {
+                SetLastError("读取数据失败：" + ex.Message );
+                return false;
+            }
+            if (CheckCrc(datetime))
+            {
+                return true;
+            }
+
+            SetLastError("读取数据校验失败");
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool Read0x03(byte address, UInt16 start, ref Int16[] values)//功能码：0x03 读多个寄存器（保持寄存器）。例：SF03(address,star,read_value/返回值)
+        {
+            UInt16 len = (UInt16)values.Length;
+            //判断串口是否打开
+            if (!serialPort.IsOpen)
+            {
+                SetLastError("串口未打开");
+                return false;
+            }
+            EmptyInputBuffer();
+            EmptyOutputBuffer();
+            byte[] sendDate = new byte[8];//自定义数据包
+
+            BuildFrame(address, 0x03, start, len, ref sendDate); //发送数据包组建
+
+            byte[] datetime;
+            try
+            {
+                Write(sendDate, 0, sendDate.Length);
+                //读取数据
+                datetime = ReadDate(5 + 2 * len, dataReadTimeout);
+                if (datetime.Length != 5 + 2 * len)
+                {
+                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 5 + 2 * len, datetime.Length));
+                    return false;
+                }
+            }
+            catch (Exception ex)
+            {
+                SetLastError("读取数据失败：" + ex.Message );
+                return false;
+            }
+            if (CheckCrc(datetime))
+            {
+                for (int i = 0; i < (datetime.Length - 5) / 2; i++)
+                {
+                    int m = Convert.ToInt32(ByteToHex(datetime[2 * i + 3]) + ByteToHex(datetime[2 * i + 4]), 16);
+                    // Words of 0x8000 and above are read as two's complement: 0xFFFE gives
+                    // -(0xFFFF - 0xFFFE + 1) = -2.
+                    if (m >= 0x8000)
+                    {
+                        values[i] = (Int16)Convert.ToInt32("-" + Convert.ToString(0xFFFF - m + 1));
+                    }
+                    else
+                    {
+                        values[i] = datetime[2 * i + 3];
+                        values[i] <<= 8;
+                        values[i] += datetime[2 * i + 4];
+                    }
+                }
+                return true;
+            }
+            SetLastError("读取数据校验失败");
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool Read0x04(byte address, UInt16 start, ref Int16[] values) //功能码：0x04 读多个寄存器（输入寄存器）。例：SF04(address,star,read_value/返回值)
+        {
+            UInt16 len = (UInt16)values.Length;
+            //判断串口是否打开
+            if (!serialPort.IsOpen)
+            {
+                SetLastError("串口未打开");
+                return false;
+            }
+            EmptyInputBuffer();
+            EmptyOutputBuffer();
+            byte[] sendDate = new byte[8];//自定义数据包
+
+            BuildFrame(address, 0x04, start, len, ref sendDate); //发送数据包组建
+
+            byte[] datetime;
+            try
+            {
+                Write(sendDate, 0, sendDate.Length);
+                //读取数据
+                datetime = ReadDate(5 + 2 * len, dataReadTimeout);
+                if (datetime.Length != 5 + 2 * len)
+                {
+                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 5 + 2 * len, datetime.Length));
+                    return false;
+                }
+            }
+            catch (Exception ex)
+            {
+                SetLastError("读取数据失败：" + ex.Message );
+                return false;
+            }
+            if (CheckCrc(datetime))
+            {
+                for (int i = 0; i < (datetime.Length - 5) / 2; i++)
+                {
+                    int m = Convert.ToInt32(ByteToHex(datetime[2 * i + 3]) + ByteToHex(datetime[2 * i + 4]), 16);
+                    if (m >= 0x8000)
+                    {
+                        values[i] = (Int16)Convert.ToInt32("-" + Convert.ToString(0xFFFF - m + 1));
+                    }
+                    else
+                    {
+                        values[i] = datetime[2 * i + 3];
+                        values[i] <<= 8;
+                        values[i] += datetime[2 * i + 4];
+                    }
+                }
+                return true;
+            }
+            SetLastError("读取数据校验失败");
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool Read0x01(byte address, UInt16 start, ref bool[] values) //功能码：0x01 读多个线圈。例：SF01(address.addr，len/length)。
+        {
+            UInt16 len = (UInt16)values.Length;
+            //判断串口是否打开
+            if (!serialPort.IsOpen)
+            {
+                SetLastError("串口未打开");
+                return false;
+            }
+            EmptyInputBuffer();
+            EmptyOutputBuffer();
+            byte[] sendDate = new byte[8];//自定义数据包
+
+            byte[] datetime;
+            double byteCount = values.Length / 8;
+            if (values.Length % 8 == 0)
+            {
+                byteCount = values.Length / 8;
+            }
+            else
+            {
+                byteCount++;
+            }
+            BuildFrame(address, 0x01, start, len, ref sendDate); //发送数据包组建
+            try
+            {
+                Write(sendDate, 0, sendDate.Length);
+                //读取数据
+                datetime = ReadDate((Int32)(5 + byteCount), dataReadTimeout);
+                if (datetime.Length != 5 + (Int32)byteCount)
+                {
+                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 5 + (Int32)byteCount, datetime.Length));
+                    return false;
+                }
+            }
+            catch (Exception ex)
+            {
+                SetLastError("读取数据失败：" + ex.Message );
+                return false;
+            }
+            if (CheckCrc(datetime))
+            {
+                for (int i = 0; i < datetime.Length - 5; i++)
+                {
+
+                    // The binary string has no leading zeros, so only bits up to the highest set
+                    // bit of each byte are assigned.
+                    String str = Convert.ToString(datetime[i + 3], 2);
+                    for (int j = 0; j < str.Length; j++)
+                    {
+                        try
+                        {
+                            if (str.Substring(str.Length - j - 1, 1) == "1")
+                            {
+                                values[i * 8 + j] = true;
+                            }
+                            else
+                            {
+                                values[i * 8 + j] = false;
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            values[i * 8 + j] = false;
+                        }
+
+                    }
+                }
+                return true;
+            }
+            SetLastError("读取数据校验失败");
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool Read0x02(byte address, UInt16 start, ref bool[] values)//功能码：0x02 读多个寄存器（离散输入）。例：SF02(address.addr,len/length)。
+        {
+            UInt16 len = (UInt16)values.Length;
+            //判断串口是否打开
+            if (!serialPort.IsOpen)
+            {
+                SetLastError("串口未打开");
+                return false;
+            }
+            EmptyInputBuffer();
+            EmptyOutputBuffer();
+            byte[] sendDate = new byte[8];//自定义数据包
+
+            byte[] datetime;
+            double byteCount = values.Length / 8;
+            if (values.Length % 8 == 0)
+            {
+                byteCount = values.Length / 8;
+            }
+            else
+            {
+                byteCount++;
+            }
+            BuildFrame(address, 0x02, start, len, ref sendDate); //发送数据包组建
+            try
+            {
+                Write(sendDate, 0, sendDate.Length);
+                //读取数据
+                datetime = ReadDate((Int32)(5 + byteCount), dataReadTimeout);
+                if (datetime.Length != 5 + (Int32)byteCount)
+                {
+                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 5 + (Int32)byteCount, datetime.Length));
+                    return false;
+                }
+            }
+            catch (Exception ex)
+            {
+                SetLastError("读取数据失败：" + ex.Message );
+                return false;
+            }
+            if (CheckCrc(datetime))
+            {
+                for (int i = 0; i < datetime.Length - 5; i++)
+                {
+
+                    String str = Convert.ToString(datetime[i + 3], 2);
+                    for (int j = 0; j < str.Length; j++)
+                    {
+                        try
+                        {
+                            if (str.Substring(str.Length - j - 1, 1) == "1")
+                            {
+                                values[i * 8 + j] = true;
+                            }
+                            else
+                            {
+                                values[i * 8 + j] = false;
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            values[i * 8 + j] = false;
+                        }
+
+                    }
+                }
+                return true;
+            }
+            SetLastError("读取数据校验失败");
+            return false;
+        }
+    }
+
+}
