@@ -800,9 +800,9 @@ namespace SharpExModule
             // bit 0.
             for (int i = 0; i <= values.Length; i++)
             {
-                // A full group of 8 bits is emitted before the next bit is added. When the count
-                // is a multiple of 8, this step emits the last byte at i == values.Length.
-                if (i % 8 == 0 && str != "")
+                // A full group of 8 bits is emitted before the next bit is added. The last group,
+                // full or not, is left to the final step below, so it is emitted only once.
+                if (i % 8 == 0 && str != "" && i < values.Length)
                 {
                     Data += Ex_ModbusHelp.longToHex(Convert.ToInt32(str, 2), 2);
                     str = "";

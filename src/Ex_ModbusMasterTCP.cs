@@ -476,7 +476,7 @@ namespace SharpExModule
             this.EmptyRecBuffer();
             string cmd;
             // Length 6 covers unit id, function code, start (2 bytes) and quantity (2 bytes).
-            cmd = Ex_ModbusHelp.byteArrayToHex(this.reqTag) + "000006"; //lenght:6
+            cmd = Ex_ModbusHelp.byteArrayToHex(this.reqTag) + "0006"; //lenght:6
             cmd += Ex_ModbusHelp.byteToHex(address) + "01" + Ex_ModbusHelp.longToHex(start, 4) + Ex_ModbusHelp.longToHex(values.Length, 4);
             // Bytes needed to carry one bit per coil, rounded up. Example: 10 coils gives 10/8+1 =
             // 2.
@@ -535,7 +535,7 @@ namespace SharpExModule
             }
             this.EmptyRecBuffer();
             string cmd;
-            cmd = Ex_ModbusHelp.byteArrayToHex(this.reqTag) + "000006"; //length:6
+            cmd = Ex_ModbusHelp.byteArrayToHex(this.reqTag) + "0006"; //length:6
             cmd += Ex_ModbusHelp.byteToHex(address) + "02" + Ex_ModbusHelp.longToHex(start, 4) + Ex_ModbusHelp.longToHex(values.Length, 4);
             // Same rounding and reply layout as Read0x01. For example, 17 inputs need 3 bytes,
             // making a 12-byte reply.
@@ -588,7 +588,7 @@ namespace SharpExModule
             }
             this.EmptyRecBuffer();
             string cmd;
-            cmd = Ex_ModbusHelp.byteArrayToHex(this.reqTag) + "000006"; //length:6
+            cmd = Ex_ModbusHelp.byteArrayToHex(this.reqTag) + "0006"; //length:6
             cmd += Ex_ModbusHelp.byteToHex(address) + "03" + Ex_ModbusHelp.longToHex(start, 4) + Ex_ModbusHelp.longToHex(values.Length, 4);
             this.ModbusWrite(cmd);
 
@@ -623,7 +623,7 @@ namespace SharpExModule
             }
             this.EmptyRecBuffer();
             string cmd;
-            cmd = Ex_ModbusHelp.byteArrayToHex(this.reqTag) + "000006"; //length:6
+            cmd = Ex_ModbusHelp.byteArrayToHex(this.reqTag) + "0006"; //length:6
             cmd += Ex_ModbusHelp.byteToHex(address) + "04" + Ex_ModbusHelp.longToHex(start, 4) + Ex_ModbusHelp.longToHex(values.Length, 4);
             this.ModbusWrite(cmd);
 
@@ -657,7 +657,7 @@ namespace SharpExModule
             }
             this.EmptyRecBuffer();
             string cmd;
-            cmd = Ex_ModbusHelp.byteArrayToHex(this.reqTag) + "000006"; //length:6
+            cmd = Ex_ModbusHelp.byteArrayToHex(this.reqTag) + "0006"; //length:6
             // 0xFF00 switches the coil on and 0x0000 switches it off, as Modbus requires for
             // function 05.
             cmd += Ex_ModbusHelp.byteToHex(address) + "05" + Ex_ModbusHelp.longToHex(start, 4) + Ex_ModbusHelp.longToHex(value ? 0xFF00 : 0x0000, 4);
@@ -688,7 +688,7 @@ namespace SharpExModule
             }
             this.EmptyRecBuffer();
             string cmd;
-            cmd = Ex_ModbusHelp.byteArrayToHex(this.reqTag) + "000006"; //lenght:6
+            cmd = Ex_ModbusHelp.byteArrayToHex(this.reqTag) + "0006"; //lenght:6
             // longToHex(value, 4) emits four hex digits, one 16-bit register.
             cmd += Ex_ModbusHelp.byteToHex(address) + "06" + Ex_ModbusHelp.longToHex(start, 4) + Ex_ModbusHelp.longToHex(value, 4);
             this.ModbusWrite(cmd);
