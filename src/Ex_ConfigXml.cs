@@ -112,8 +112,8 @@ namespace SharpExModule
         /// </summary>
         public Ex_ConfigXml(string fileName, string DefaultNode, bool lockSet = false)
         {
-            // These defaults stay in force when lockSet is true, because InitializeFile returns
-            // before it copies the arguments into the fields.
+            // These defaults are overwritten by InitializeFile, which also locks the instance
+            // when lockSet is true.
             fileNamePath = "ExConfig.xml";
             defaultNode = "Config";
             //将文件路径写入内存
@@ -122,15 +122,11 @@ namespace SharpExModule
         //初始化文件
         private void InitializeFile(string fileName, string nodeName, bool locked = false)
         {
-            // With locked true, nothing is assigned and no file is created. Every later call
-            // passes the default false, so those calls always reach the file check below.
-            if (locked == true)
-            {
-                return;
-            }
+            // Every later call passes the default false, which leaves a lock set by the
+            // constructor in place, and every call reaches the file check below.
             fileNamePath = fileName;
             defaultNode = nodeName;
-            lockSet = locked;
+            lockSet = lockSet || locked;
             // This runs before every read, write and delete, so a file that was removed or emptied
             // between calls is rebuilt with only Root and the default node. The XML text of a file
             // that already has content is not checked here, so doc.Load in the caller will throw
