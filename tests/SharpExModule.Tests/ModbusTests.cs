@@ -179,6 +179,25 @@ public class ModbusRtuTests
     }
 
     [Fact]
+    public void RawFramesGoOutAndComeBack()
+    {
+        Ex_ModbusMasterRTU master = Open();
+        try
+        {
+            string request = "010400000001";
+            byte[] frame = (request + Ex_ModbusMasterRTU.caclCRC(request)).HexToByteArray();
+            Assert.True(master.Write(frame, 0, frame.Length));
+            byte[] reply = master.ReadDate(7, 1000);
+            Assert.Equal("01040203E8", reply.byteArrayToHex().Substring(0, 10));
+            Assert.True(Ex_ModbusMasterRTU.checkCRC(reply.byteArrayToHex()));
+            Assert.True(master.Write(frame, 0, frame.Length));
+            Thread.Sleep(300);
+            Assert.Equal(reply, master.ReadDateToEnd());
+        }
+        finally { master.ClosePort(); }
+    }
+
+    [Fact]
     public void CrcOfAKnownFrame()
     {
         Assert.Equal("840A", Ex_ModbusMasterRTU.caclCRC("010300000001"));
@@ -283,6 +302,20 @@ public class ModbusTcpTests
         {
             Assert.True(master.CloseSlave());
         }
+    }
+
+    [Fact]
+    public void RawFramesGoOutAndComeBack()
+    {
+        var master = new Ex_ModbusMasterTCP(0x12, 0x34);
+        Assert.Equal(Ex_ModbusMasterTCP.ConnStatus.Success, master.ConnSlaveSync("127.0.0.1", devices.TcpPort));
+        try
+        {
+            Assert.True(master.ModbusWrite("1234 0000 0006 01 04 0000 0001"));
+            Assert.Equal("12340000000501040203E8", master.ReadDate(11, 1000).byteArrayToHex());
+            Assert.Empty(master.ReadDateToEnd());
+        }
+        finally { master.CloseSlave(); }
     }
 
     [Fact]

@@ -6,9 +6,20 @@ using System.Windows.Forms;
 using SharpExModule;
 using Xunit;
 
-// Job 10: serial port names from the registry stand-in.
-public class SerialPortNameTests
+// Job 10: Modbus helpers, and serial port names from the registry stand-in.
+public class ModbusHelpTests
 {
+    [Fact]
+    public void HexAndTwosComplement()
+    {
+        Assert.Equal("010AFF", new byte[] { 1, 10, 255 }.byteArrayToHex());
+        Assert.Equal("", new byte[0].byteArrayToHex());
+        Assert.Equal("0ABC", Ex_ModbusHelp.longToHex(0xABC));
+        Assert.Equal("00FF", Ex_ModbusHelp.longToHex(255, 4));
+        Assert.Equal("2345", Ex_ModbusHelp.longToHex(0x12345, 4));
+        Assert.Equal(new short[] { 100, 32767, -32768, -1 }, Ex_ModbusHelp.longToShort(new long[] { 100, 0x7FFF, 0x8000, 0xFFFF }));
+    }
+
     [Fact]
     public void ListsTheValuesOfTheSerialCommKey()
     {
