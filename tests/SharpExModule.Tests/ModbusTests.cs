@@ -74,6 +74,31 @@ static class Slave
 {
     public static readonly bool[] Coils = { true, false, true, true, false, false, false, false, true, true };
     public static bool[] DiscreteInputs(int start, int count) { return Enumerable.Range(start, count).Select(i => i % 3 == 0).ToArray(); }
+
+    // The first-version RTU and TCP masters share these calls, with long register values.
+    public static void WriteAndReadEveryTable(dynamic master, ushort at)
+    {
+        Assert.True(master.Write0x0F(1, at, Coils), master.errorStatusMessage);
+        Assert.True(master.Write0x10(1, (ushort)(at + 10), new long[] { 300, 0xABCD }), master.errorStatusMessage);
+        Assert.True(master.Write0x05(1, (ushort)(at + 20), true), master.errorStatusMessage);
+        Assert.True(master.Write0x06(1, (ushort)(at + 12), 7L), master.errorStatusMessage);
+
+        var coils = new bool[10];
+        Assert.True(master.Read0x01(1, at, ref coils), master.errorStatusMessage);
+        Assert.Equal(Coils, coils);
+        var coil = new bool[1];
+        Assert.True(master.Read0x01(1, (ushort)(at + 20), ref coil), master.errorStatusMessage);
+        Assert.True(coil[0]);
+        var registers = new long[3];
+        Assert.True(master.Read0x03(1, (ushort)(at + 10), ref registers), master.errorStatusMessage);
+        Assert.Equal(new long[] { 300, 0xABCD, 7 }, registers);
+        var inputs = new bool[7];
+        Assert.True(master.Read0x02(1, (ushort)2, ref inputs), master.errorStatusMessage);
+        Assert.Equal(DiscreteInputs(2, 7), inputs);
+        var inputRegisters = new long[3];
+        Assert.True(master.Read0x04(1, (ushort)5, ref inputRegisters), master.errorStatusMessage);
+        Assert.Equal(new long[] { 1005, 1006, 1007 }, inputRegisters);
+    }
 }
 
 [Collection("Modbus")]
@@ -95,26 +120,7 @@ public class ModbusRtuTests
         Ex_ModbusMasterRTU master = Open();
         try
         {
-            Assert.True(master.Write0x0F(1, 0, Slave.Coils), master.errorStatusMessage);
-            Assert.True(master.Write0x10(1, 10, new long[] { 300, 0xABCD }), master.errorStatusMessage);
-            Assert.True(master.Write0x05(1, 20, true), master.errorStatusMessage);
-            Assert.True(master.Write0x06(1, 12, 7), master.errorStatusMessage);
-
-            var coils = new bool[10];
-            Assert.True(master.Read0x01(1, 0, ref coils), master.errorStatusMessage);
-            Assert.Equal(Slave.Coils, coils);
-            var coil = new bool[1];
-            Assert.True(master.Read0x01(1, 20, ref coil));
-            Assert.True(coil[0]);
-            var registers = new long[3];
-            Assert.True(master.Read0x03(1, 10, ref registers), master.errorStatusMessage);
-            Assert.Equal(new long[] { 300, 0xABCD, 7 }, registers);
-            var inputs = new bool[7];
-            Assert.True(master.Read0x02(1, 2, ref inputs), master.errorStatusMessage);
-            Assert.Equal(Slave.DiscreteInputs(2, 7), inputs);
-            var inputRegisters = new long[3];
-            Assert.True(master.Read0x04(1, 5, ref inputRegisters), master.errorStatusMessage);
-            Assert.Equal(new long[] { 1005, 1006, 1007 }, inputRegisters);
+            Slave.WriteAndReadEveryTable(master, 0);
         }
         finally
         {
@@ -277,26 +283,7 @@ public class ModbusTcpTests
         Assert.Equal(Ex_ModbusMasterTCP.ConnStatus.Success, master.ConnSlaveSync("127.0.0.1", devices.TcpPort));
         try
         {
-            Assert.True(master.Write0x0F(1, 70, Slave.Coils), master.errorStatusMessage);
-            Assert.True(master.Write0x10(1, 70, new long[] { 300, 0xABCD }), master.errorStatusMessage);
-            Assert.True(master.Write0x05(1, 80, true), master.errorStatusMessage);
-            Assert.True(master.Write0x06(1, 72, 7), master.errorStatusMessage);
-
-            var coils = new bool[10];
-            Assert.True(master.Read0x01(1, 70, ref coils), master.errorStatusMessage);
-            Assert.Equal(Slave.Coils, coils);
-            var coil = new bool[1];
-            Assert.True(master.Read0x01(1, 80, ref coil), master.errorStatusMessage);
-            Assert.True(coil[0]);
-            var registers = new long[3];
-            Assert.True(master.Read0x03(1, 70, ref registers), master.errorStatusMessage);
-            Assert.Equal(new long[] { 300, 0xABCD, 7 }, registers);
-            var inputs = new bool[7];
-            Assert.True(master.Read0x02(1, 2, ref inputs), master.errorStatusMessage);
-            Assert.Equal(Slave.DiscreteInputs(2, 7), inputs);
-            var inputRegisters = new long[3];
-            Assert.True(master.Read0x04(1, 5, ref inputRegisters), master.errorStatusMessage);
-            Assert.Equal(new long[] { 1005, 1006, 1007 }, inputRegisters);
+            Slave.WriteAndReadEveryTable(master, 70);
         }
         finally
         {
