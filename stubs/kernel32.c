@@ -107,7 +107,7 @@ static int section_end(Ini *ini, int start)
 static int find_key(Ini *ini, int start, const char *key)
 {
     char name[4096];
-    for (int i = start + 1; i < section_end(ini, start); i++) {
+    for (int i = start + 1, end = section_end(ini, start); i < end; i++) {
         const char *eq = strchr(ini->line[i], '=');
         if (!eq)
             continue;
@@ -228,7 +228,7 @@ int GetPrivateProfileSectionA(const char *app, char *buf, int size, const char *
     char **items = malloc(sizeof(char *) * (ini.count + 1));
     int count = 0;
     if (start >= 0)
-        for (int i = start + 1; i < section_end(&ini, start); i++)
+        for (int i = start + 1, end = section_end(&ini, start); i < end; i++)
             if (is_entry(ini.line[i]))
                 items[count++] = ini.line[i];
     int len = put_list(buf, size, items, count);
