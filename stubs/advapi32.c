@@ -54,9 +54,15 @@ int RegOpenKeyA(unsigned int hkey, const char *subkey, int *result)
     return ERROR_FILE_NOT_FOUND;
 }
 
+/* The folder of an open key, or NULL for a handle that is not open. */
+static char *key_folder(int hkey)
+{
+    return hkey >= 1 && hkey <= MAX_KEYS ? open_keys[hkey - 1] : NULL;
+}
+
 int RegCloseKey(int hkey)
 {
-    if (hkey < 1 || hkey > MAX_KEYS || !open_keys[hkey - 1])
+    if (!key_folder(hkey))
         return ERROR_INVALID_HANDLE;
     free(open_keys[hkey - 1]);
     open_keys[hkey - 1] = NULL;
@@ -78,17 +84,18 @@ static int is_value(const struct dirent *entry)
 int RegEnumValueA(int hkey, int index, char *name, int *name_len, int reserved, int *type,
                   char *data, int *data_len)
 {
-    if (hkey < 1 || hkey > MAX_KEYS || !open_keys[hkey - 1])
+    const char *folder = key_folder(hkey);
+    if (!folder)
         return ERROR_INVALID_HANDLE;
     struct dirent **entries;
-    int count = scandir(open_keys[hkey - 1], &entries, is_value, by_name);
+    int count = scandir(folder, &entries, is_value, by_name);
     if (count < 0)
         return ERROR_INVALID_HANDLE;
     int rc = ERROR_NO_MORE_ITEMS;
     if (index >= 0 && index < count) {
         const char *value = entries[index]->d_name;
-        char *path = malloc(strlen(open_keys[hkey - 1]) + strlen(value) + 2);
-        sprintf(path, "%s/%s", open_keys[hkey - 1], value);
+        char *path = malloc(strlen(folder) + strlen(value) + 2);
+        sprintf(path, "%s/%s", folder, value);
         char content[4096];
         size_t len = 0;
         FILE *f = fopen(path, "rb");
