@@ -604,10 +604,12 @@ namespace SharpExModule
 
             // Splitting on NUL yields one name per section. The buffer is cut to lpBuffer bytes
             // first, so the unused zero bytes in allBytes do not produce extra empty names.
+            // lpBuffer counts the NUL after the last name, and the split gives an empty piece
+            // after it, so the loop stops before the last piece. No file gives no pieces.
             List<byte[]> datas = Ex_Byte.SplitByteArray(lastBytes, new byte[] { Convert.ToByte('\0') }, 0);
-            foreach (byte[] item in datas)
+            for (int i = 0; i < datas.Count - 1; i++)
             {
-                sectionNames.Add(System.Text.Encoding.Default.GetString(item).Trim());
+                sectionNames.Add(System.Text.Encoding.Default.GetString(datas[i]).Trim());
             }
             return sectionNames.ToArray();
         }

@@ -63,8 +63,8 @@ public class ConfigTests : IDisposable
         string[] values;
         Assert.Equal(new[] { "Speed", "Name" }, config.EnumerationItem("Axis", out values));
         Assert.Equal(new[] { "5", "arm" }, values);
-        string[] sections = config.EnumerationSection();
-        Assert.Equal(new[] { "Axis", "Serial" }, new[] { sections[0], sections[1] });
+        Assert.Equal(new[] { "Axis", "Serial" }, config.EnumerationSection());
+        Assert.Empty(config.EnumerationSection(Path.Combine(folder, "none.ini")));
         Assert.Equal("", config.ReadSection("Missing"));
     }
 
@@ -81,6 +81,6 @@ public class ConfigTests : IDisposable
         Assert.True(config.DeleteSection("Axis"));
         Assert.Equal("", config.ReadText("B"));
         Assert.Equal("COM1", config.ReadText("Port", "", "Serial"));
-        Assert.DoesNotContain("Axis", config.EnumerationSection());
+        Assert.Equal(new[] { "Serial" }, config.EnumerationSection());
     }
 }
