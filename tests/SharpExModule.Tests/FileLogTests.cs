@@ -54,6 +54,8 @@ public class FileLogTests : IDisposable
     // Runs the call, and when its dialog shows, types the path into it and clicks the button.
     static string WithDialog(string button, string path, Func<string> call)
     {
+        // Mono's dialog falls back to ~/Desktop when the folder it last used is gone; if that is missing too, it will not close.
+        Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
         var timer = new Timer { Interval = 200 };
         timer.Tick += (s, e) =>
         {
