@@ -44,8 +44,13 @@ namespace SharpExModule
                     }
                 }
 
+                // A match is skipped past, so matches never overlap and no edit below takes
+                // bytes of a replacement already inserted.
                 if (boolEqual)
+                {
                     IndexArray.Add(i);
+                    i += Math.Max(lpSubByte.Length - 1, 0);
+                }
             }
 
             // Edits must run from the highest offset down, so removing and inserting at one match
@@ -176,10 +181,17 @@ namespace SharpExModule
                     }
                 }
 
+                // As in SubByteReplace, a separator is skipped past, so separators never overlap.
                 if (boolEqual)
+                {
                     IndexArray.Add(i);
+                    i += Math.Max(lpSeparatorByte.Length - 1, 0);
+                }
             }
             int[] IntIndexArray = IndexArray.ToArray();
+            // With no separator at all, the whole array is the one piece.
+            if (IntIndexArray.Length == 0)
+                NewList.Add(lpByte.GetByteArrayMiddle(0, lpByte.Length));
             bool IsFirst = false;
             foreach (int i in IntIndexArray)
             {

@@ -12,10 +12,10 @@ namespace SharpExModule
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GB2312ToUTF8(this string lpString)
         {
-            // The string is turned into bytes with the system code page before conversion and read
-            // back with it afterwards, so the result depends on that code page.
-            byte[] TempByte = Encoding.Convert(Encoding.GetEncoding("GB2312"), Encoding.GetEncoding("UTF-8"), Encoding.Default.GetBytes(lpString));
-            return Encoding.Default.GetString(TempByte);
+            // The string is turned into GB2312 bytes before conversion and the UTF-8 bytes are read
+            // back as UTF-8, so text GB2312 holds comes back unchanged.
+            byte[] TempByte = Encoding.Convert(Encoding.GetEncoding("GB2312"), Encoding.GetEncoding("UTF-8"), Encoding.GetEncoding("GB2312").GetBytes(lpString));
+            return Encoding.GetEncoding("UTF-8").GetString(TempByte);
         }
 
         /// <summary>
@@ -34,10 +34,10 @@ namespace SharpExModule
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string UTF8ToGB2312(this string lpString)
         {
-            // As in GB2312ToUTF8, the bytes going in and the text coming out both use the system
-            // code page.
-            byte[] TempByte = Encoding.Convert(Encoding.GetEncoding("UTF-8"), Encoding.GetEncoding("GB2312"), Encoding.Default.GetBytes(lpString));
-            return Encoding.Default.GetString(TempByte);
+            // As in GB2312ToUTF8, the bytes going in are UTF-8 and the bytes coming out are read
+            // as GB2312.
+            byte[] TempByte = Encoding.Convert(Encoding.GetEncoding("UTF-8"), Encoding.GetEncoding("GB2312"), Encoding.GetEncoding("UTF-8").GetBytes(lpString));
+            return Encoding.GetEncoding("GB2312").GetString(TempByte);
         }
 
         /// <summary>

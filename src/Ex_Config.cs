@@ -510,9 +510,8 @@ namespace SharpExModule
             // survive the round trip. The result is cut to fit the 32767-character buffer. When
             // the section or key is missing, lpDefault is copied into the buffer instead.
             Ex_WinDllApi.GetPrivateProfileStringA(lpApplicationName, lpKeyName, lpDefault, lpReturnedString, 32767, lpFileName);
-            // The reader turns every stored 𡈽 back into "=", undoing the substitution
-            // WriteItemText makes, so a value containing "=" comes back unchanged. A value that
-            // genuinely contains 𡈽 also comes back as "=".
+            // The value is everything after the line's first "=", so a value containing "=" comes
+            // back unchanged. A stored 𡈽 also comes back as "=".
             return lpReturnedString.ToString().Replace("𡈽", "=");
         }
         /// <summary>
@@ -525,10 +524,9 @@ namespace SharpExModule
         /// <returns></returns>
         public bool WriteItemText(string lpApplicationName, string lpKeyName, string lpString, string lpFileName)
         {
-            // Every "=" in the value is stored as 𡈽, so the line keeps one "=" as the name/value
-            // separator. ReadItemText reverses this; ReadSection and EnumerationItem return the
-            // stored text without reversing it.
-            return Ex_WinDllApi.WritePrivateProfileStringA(lpApplicationName, lpKeyName, lpString.Replace("=", "𡈽"), lpFileName);
+            // The value is stored as it is: the first "=" on the line separates the name, so an
+            // "=" in the value survives, where a substitute character would not pass the ANSI call.
+            return Ex_WinDllApi.WritePrivateProfileStringA(lpApplicationName, lpKeyName, lpString, lpFileName);
         }
 
         /// <summary>
@@ -605,7 +603,8 @@ namespace SharpExModule
             // Splitting on NUL yields one name per section. The buffer is cut to lpBuffer bytes
             // first, so the unused zero bytes in allBytes do not produce extra empty names.
             // lpBuffer counts the NUL after the last name, and the split gives an empty piece
-            // after it, so the loop stops before the last piece. No file gives no pieces.
+            // after it, so the loop stops before the last piece. No file gives one empty piece, so
+            // no names.
             List<byte[]> datas = Ex_Byte.SplitByteArray(lastBytes, new byte[] { Convert.ToByte('\0') }, 0);
             for (int i = 0; i < datas.Count - 1; i++)
             {
@@ -648,7 +647,7 @@ namespace SharpExModule
                 {
                     itemNames.Add(lastValue.Substring(0, indexByte));
                     // The value is everything after the first "=". For "k=a=b" the name is "k" and
-                    // the value is "a=b". Stored 𡈽 characters are not converted back here.
+                    // the value is "a=b".
                     itemKeys.Add(lastValue.Substring(indexByte + 1, lastValue.Length - indexByte - 1));
                 }
             }

@@ -41,7 +41,8 @@ namespace SharpExModule
             }
             catch (Exception)
             {
-                return encryStr;
+                // "" marks a failure: encrypting any text, even "", gives a non-empty result.
+                return "";
             }
 
         }
@@ -76,7 +77,8 @@ namespace SharpExModule
             }
             catch (Exception)
             {
-                return decryStr;
+                // As EasyDecryptString, a wrong key or broken ciphertext gives "".
+                return "";
             }
         }
 

@@ -34,6 +34,7 @@ public class ConfigTests : IDisposable
         Assert.Equal(when, config.ReadDateTime("Started"));
         Assert.Equal("a=b+c", config.ReadText("Formula"));
         Assert.Contains("[Axis]", File.ReadAllText(file));
+        Assert.Contains("Formula=a=b+c", File.ReadAllText(file));
     }
 
     [Fact]

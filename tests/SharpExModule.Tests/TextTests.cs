@@ -36,6 +36,7 @@ public class TextTests
         byte[] data = { 7, 7, 1, 7, 7 };
         Assert.Equal(new byte[] { 0, 1, 0 }, data.SubByteReplace(new byte[] { 7, 7 }, new byte[] { 0 }));
         Assert.Equal(data, data.SubByteReplace(new byte[] { 8 }, new byte[] { 0 }));
+        Assert.Equal(new byte[] { 0, 7 }, new byte[] { 7, 7, 7 }.SubByteReplace(new byte[] { 7, 7 }, new byte[] { 0 }));
     }
 
     [Fact]
@@ -63,7 +64,8 @@ public class TextTests
         Assert.Equal(new byte[] { 1 }, pieces[0]);
         Assert.Equal(new byte[] { 2, 3 }, pieces[1]);
 
-        Assert.Empty(new byte[] { 1, 2 }.SplitByteArray(new byte[] { 0 }, 0));
+        Assert.Equal(new[] { new byte[] { 1, 2 } }, new byte[] { 1, 2 }.SplitByteArray(new byte[] { 0 }, 0));
+        Assert.Equal(new[] { new byte[] { 1 }, new byte[] { 0, 2 } }, new byte[] { 1, 0, 0, 0, 2 }.SplitByteArray(new byte[] { 0, 0 }, 0));
     }
 
     [Fact]
@@ -106,6 +108,8 @@ public class TextTests
         Assert.Equal(gb2312, utf8.UTF8ToGB2312());
         Assert.Equal("ok", "ok".GB2312ToUTF8());
         Assert.Equal("ok", "ok".UTF8ToGB2312());
+        Assert.Equal("中文", "中文".GB2312ToUTF8());
+        Assert.Equal("中文", "中文".UTF8ToGB2312());
     }
 
     [Fact]
@@ -123,8 +127,9 @@ public class TextTests
     public void DecryptionWithTheWrongKeyOrPassword()
     {
         string secret = "Set point 42".Encrypt3Des("key");
-        Assert.Equal(secret, secret.Decrypt3Des("other"));
-        Assert.Equal("not base64!", "not base64!".Decrypt3Des("key"));
+        Assert.Equal("", secret.Decrypt3Des("other"));
+        Assert.Equal("", "not base64!".Decrypt3Des("key"));
+        Assert.Equal("", "Set point 42".Encrypt3Des(null));
         Assert.Equal("", "abc".EasyEncryptString("pass").EasyDecryptString("other"));
     }
 }
