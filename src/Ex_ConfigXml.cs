@@ -409,14 +409,13 @@ namespace SharpExModule
                 return;
             }
             XmlNode rootNode = doc.SelectSingleNode("//Root");
-            XmlNode nodeToRemove = doc.SelectSingleNode(String.Format("//{0}", node));
+            // Only a direct child of Root is looked for, as RemoveChild on Root needs; a deeper
+            // element of the same name is left alone.
+            XmlNode nodeToRemove = doc.SelectSingleNode(String.Format("//Root/{0}", node));
             if (rootNode == null || nodeToRemove == null)
             {
                 return;
             }
-            // RemoveChild on Root expects nodeToRemove to be a direct child of Root. A name that
-            // first matches a deeper element would fail here, because //node can find it at any
-            // depth.
             rootNode.RemoveChild(nodeToRemove);
             doc.Save(fileNamePath);
         }

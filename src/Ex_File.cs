@@ -14,10 +14,11 @@ namespace SharpExModule
         {
             try
             {
-                FileStream wf = new FileStream(filePath, FileMode.Create);
-                wf.Write(data, 0, data.Length);
-                wf.Close();
-                wf.Dispose();
+                using (FileStream wf = new FileStream(filePath, FileMode.Create))
+                {
+                    wf.Write(data, 0, data.Length);
+                    wf.Close();
+                }
             }
             catch (Exception)
             {
@@ -37,7 +38,9 @@ namespace SharpExModule
                 return new byte[0];
             }
 
-            FileStream rf = new FileStream(filePath, FileMode.Open);
+            // Read access only, sharing writes, so a read-only file or one another writer holds
+            // open can still be read.
+            FileStream rf = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             byte[] data = new byte[rf.Length];
 
             rf.Read(data, 0, (int)rf.Length);

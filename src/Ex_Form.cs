@@ -9,8 +9,9 @@ namespace SharpExModule
         public static void ControlsRounded(IntPtr hwnd, int controlsWidth, int controlsHeight, int roundWidth, int roundHeight)
         {
             IntPtr ptr = Ex_WinDllApi.CreateRoundRectRgn(0, 0, controlsWidth, controlsHeight, roundWidth, roundHeight);
-            Ex_WinDllApi.SetWindowRgn(hwnd, ptr, true);
-            Ex_WinDllApi.DeleteObject(ptr);
+            // Once SetWindowRgn succeeds the window owns the region; only a refused one is deleted.
+            if (Ex_WinDllApi.SetWindowRgn(hwnd, ptr, true) == 0)
+                Ex_WinDllApi.DeleteObject(ptr);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -17,7 +17,7 @@ namespace SharpExModule
         private ulong logCount = 0;
         private Thread logThread = null;
         private bool enableLogDirectory = false;
-        private string logDirectory = Application.StartupPath + "\\Log";
+        private string logDirectory = Application.StartupPath + "\\Log\\";
 
         /// <summary>
         /// 日志文件保存路径
@@ -102,8 +102,18 @@ namespace SharpExModule
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Ex_HighSpeedLog()
         {
-            logDirectory = Application.StartupPath + "\\Log";
+            logDirectory = Application.StartupPath + "\\Log\\";
             myLogFile = Application.StartupPath + "\\Log\\log.txt";
+            // log.txt lies in the Log folder, so the folder is made here; where it cannot be,
+            // writes fail as before.
+            try
+            {
+                Directory.CreateDirectory(logDirectory);
+            }
+            catch (Exception)
+            {
+
+            }
         }
 
         /// <summary>
@@ -113,7 +123,7 @@ namespace SharpExModule
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Ex_HighSpeedLog(string logFile)
         {
-            logDirectory = Application.StartupPath + "\\Log";
+            logDirectory = Application.StartupPath + "\\Log\\";
             myLogFile = logFile;
         }
 
@@ -123,7 +133,7 @@ namespace SharpExModule
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Ex_HighSpeedLog(string logFile, string dateTimeFormat)
         {
-            logDirectory = Application.StartupPath + "\\Log";
+            logDirectory = Application.StartupPath + "\\Log\\";
             myLogFile = logFile;
             myDateTimeFormat = dateTimeFormat;
         }
@@ -134,7 +144,7 @@ namespace SharpExModule
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Ex_HighSpeedLog(string logFile, string dateTimeFormat, string prefixChar)
         {
-            logDirectory = Application.StartupPath + "\\Log";
+            logDirectory = Application.StartupPath + "\\Log\\";
             myLogFile = logFile;
             myDateTimeFormat = dateTimeFormat;
             myPrefixChar = prefixChar;
@@ -188,9 +198,12 @@ namespace SharpExModule
         {
             if (OpenLog())
             {
-                fileWriter.Flush();
-                fileWriter.Close();
-                fileWriter = null;
+                lock (fileLock)
+                {
+                    fileWriter.Flush();
+                    fileWriter.Close();
+                    fileWriter = null;
+                }
             }
             try
             {
@@ -211,8 +224,13 @@ namespace SharpExModule
             {
                 if (logCount == last && logCount > 0 && fileWriter != null)
                 {
-                    logCount = 0;
-                    fileWriter.Flush();
+                    // Under the lock, as the writes and ColseLog, which may have closed it since.
+                    lock (fileLock)
+                    {
+                        logCount = 0;
+                        if (fileWriter != null)
+                            fileWriter.Flush();
+                    }
                 }
 
                 last = logCount;
@@ -249,6 +267,9 @@ namespace SharpExModule
                 byte[] buff = System.Text.Encoding.UTF8.GetBytes(time + log + myLineEndChar);
                 lock (fileLock)
                 {
+                    // A day change or ColseLog may have closed the file since OpenLog.
+                    if (fileWriter == null)
+                        return false;
                     fileWriter.Write(buff, 0, buff.Length);
                 }
                 logCount++;
@@ -265,6 +286,9 @@ namespace SharpExModule
                 byte[] buff = System.Text.Encoding.UTF8.GetBytes(log);
                 lock (fileLock)
                 {
+                    // A day change or ColseLog may have closed the file since OpenLog.
+                    if (fileWriter == null)
+                        return false;
                     fileWriter.Write(buff, 0, buff.Length);
                 }
                 logCount++;

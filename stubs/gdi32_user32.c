@@ -27,7 +27,8 @@ int DeleteObject(void *object)
 }
 
 /* One rectangle a pixel row: the row's span inside the rounded rectangle, the corners cut along
- * an ellipse of the given size. */
+ * an ellipse of the given size. On success the window owns the region, as in Win32: the shape
+ * holds its own copy, so the region is freed here. */
 int SetWindowRgn(uintptr_t window, RoundRect *rgn, int redraw)
 {
     if (!rgn || (!display && !(display = XOpenDisplay(NULL))))
@@ -54,5 +55,6 @@ int SetWindowRgn(uintptr_t window, RoundRect *rgn, int redraw)
     XShapeCombineRectangles(display, (Window)window, ShapeBounding, 0, 0, rows, height > 0 ? height : 0, ShapeSet, Unsorted);
     XFlush(display);
     free(rows);
+    free(rgn);
     return 1;
 }

@@ -22,6 +22,8 @@ public class FileLogTests : IDisposable
         string file = Path.Combine(folder, "data.bin");
         Assert.True(Ex_File.WriteFile(file, new byte[] { 1, 2, 3 }));
         Assert.Equal(new byte[] { 1, 2, 3 }, Ex_File.ReadFile(file));
+        using (new FileStream(file, FileMode.Open, FileAccess.Write, FileShare.Read))
+            Assert.Equal(new byte[] { 1, 2, 3 }, Ex_File.ReadFile(file));
 
         string log = Path.Combine(folder, "log.txt");
         Assert.True(Ex_File.EasyWriteLog(log, "first"));
@@ -97,12 +99,33 @@ public class FileLogTests : IDisposable
     [Fact]
     public void HighSpeedLogWritesTheDaysFileInTheLogDirectory()
     {
-        var log = new Ex_HighSpeedLog();
-        log.EnableLogDirectory = true;
-        log.LogDirectory = Path.Combine(folder, "Log");
-        Assert.True(log.WriteLineLog("in the folder"));
-        log.ColseLog();
-        string day = Path.Combine(folder, "Log", DateTime.Now.ToString("yyyyMMdd") + ".txt");
-        Assert.EndsWith(" in the folder\r\n", File.ReadAllText(day));
+        // By default the log goes to the Log folder beside the executable.
+        string startupLog = Path.Combine(Application.StartupPath, "Log");
+        if (Directory.Exists(startupLog))
+            Directory.Delete(startupLog, true);
+        try
+        {
+            var byDefault = new Ex_HighSpeedLog();
+            Assert.True(byDefault.WriteLineLog("by default"));
+            byDefault.ColseLog();
+            byDefault.EnableLogDirectory = true;
+            Assert.True(byDefault.WriteLineLog("on this day"));
+            byDefault.ColseLog();
+            string today = DateTime.Now.ToString("yyyyMMdd") + ".txt";
+            Assert.EndsWith(" by default\r\n", File.ReadAllText(Path.Combine(startupLog, "log.txt")));
+            Assert.EndsWith(" on this day\r\n", File.ReadAllText(Path.Combine(startupLog, today)));
+
+            var log = new Ex_HighSpeedLog();
+            log.EnableLogDirectory = true;
+            log.LogDirectory = Path.Combine(folder, "Log");
+            Assert.True(log.WriteLineLog("in the folder"));
+            log.ColseLog();
+            Assert.EndsWith(" in the folder\r\n", File.ReadAllText(Path.Combine(folder, "Log", today)));
+        }
+        finally
+        {
+            if (Directory.Exists(startupLog))
+                Directory.Delete(startupLog, true);
+        }
     }
 }
