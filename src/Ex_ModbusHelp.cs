@@ -20,10 +20,10 @@ namespace SharpExModule
 
             const uint HKEY_LOCAL_MACHINE = 0x80000002;
             const String LS_PATH = "HARDWARE\\DEVICEMAP\\SERIALCOMM";
-            int hKey = -1;
+            IntPtr hKey = new IntPtr(-1);
             int lpcbData = 0;
 
-            int ret = Ex_WinDllApi.RegOpenKey(HKEY_LOCAL_MACHINE, LS_PATH, ref hKey);//尝试读取该路径下的相关注册信息，读取成功结果为 0
+            int ret = Ex_WinDllApi.RegOpenKey(new IntPtr(unchecked((int)HKEY_LOCAL_MACHINE)), LS_PATH, ref hKey);//尝试读取该路径下的相关注册信息，读取成功结果为 0
 
             try
             {
@@ -38,22 +38,25 @@ namespace SharpExModule
                     String valueBuf = "".PadRight(MAX_VALBUF, ' ');
                     // Enumeration stops only on ERROR_NO_MORE_ITEMS; other error codes still
                     // advance the index and move on to the next value.
-                    while (Ex_WinDllApi.RegEnumValue(hKey, index, ref valueName, ref lpValueName, 0, 0, ref valueBuf, ref lpcbValueName) != ERROR_NO_MORE_ITEMS)
+                    while (Ex_WinDllApi.RegEnumValue(hKey, index, ref valueName, ref lpValueName, IntPtr.Zero, IntPtr.Zero, ref valueBuf, ref lpcbValueName) != ERROR_NO_MORE_ITEMS)
                     {
                         if (lpcbValueName > 0)
                         {
                             // The registry data length counts the terminating null, so it is
-                            // dropped before taking the port name.
-                            if (valueBuf[(lpcbValueName - 1)] == '\0')
+                            // dropped before taking the port name, also where the returned
+                            // string already ends before it.
+                            if (lpcbValueName > valueBuf.Length || valueBuf[(lpcbValueName - 1)] == '\0')
                             {
                                 lpcbValueName--;
                             }
                             _list.Add(valueBuf.Substring(0, lpcbValueName));
                         }
                         ++index;
-                        // Name and length buffers are reset each pass because RegEnumValue
-                        // overwrites the lengths with the sizes it returned.
+                        // Name, data and length buffers are reset each pass because RegEnumValue
+                        // overwrites the lengths with the sizes it returned, and the strings
+                        // may come back shorter than the lengths passed.
                         valueName = "".PadRight(MAX_VALBUF, ' ');
+                        valueBuf = "".PadRight(MAX_VALBUF, ' ');
                         lpValueName = MAX_VALBUF;
                         lpcbValueName = MAX_VALBUF;
                     }

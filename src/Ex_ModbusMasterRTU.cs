@@ -537,11 +537,10 @@ namespace SharpExModule
             // values[0].
             for (int i = 0; i < buffer.Length - 5; i++)
             {
-                // Convert.ToString drops leading zeros, so a byte such as 0x05 gives "101" and
-                // only three values are written. The higher positions in that byte keep their
-                // previous contents.
-                string aa = Convert.ToString(buffer[i + 3], 2);
-                for (int t = 0; t < aa.Length; t++)
+                // Padded to eight digits, so the high zero bits are written too; the t bound ignores
+                // padding bits in the last byte.
+                string aa = Convert.ToString(buffer[i + 3], 2).PadLeft(8, '0');
+                for (int t = 0; t < aa.Length && p * 8 + t < values.Length; t++)
                 {
                     try
                     {
@@ -601,8 +600,8 @@ namespace SharpExModule
             int p = 0;
             for (int i = 0; i < buffer.Length - 5; i++)
             {
-                string aa = Convert.ToString(buffer[i + 3], 2);
-                for (int t = 0; t < aa.Length; t++)
+                string aa = Convert.ToString(buffer[i + 3], 2).PadLeft(8, '0');
+                for (int t = 0; t < aa.Length && p * 8 + t < values.Length; t++)
                 {
                     try
                     {

@@ -781,10 +781,10 @@ namespace SharpExModule
                 for (int i = 0; i < datetime.Length - 5; i++)
                 {
 
-                    // The binary string has no leading zeros, so only bits up to the highest set
-                    // bit of each byte are assigned.
-                    String str = Convert.ToString(datetime[i + 3], 2);
-                    for (int j = 0; j < str.Length; j++)
+                    // The binary string is padded to eight digits, so every bit of each byte is
+                    // assigned; the j bound ignores padding bits in the last byte.
+                    String str = Convert.ToString(datetime[i + 3], 2).PadLeft(8, '0');
+                    for (int j = 0; j < str.Length && i * 8 + j < values.Length; j++)
                     {
                         try
                         {
@@ -856,8 +856,8 @@ namespace SharpExModule
                 for (int i = 0; i < datetime.Length - 5; i++)
                 {
 
-                    String str = Convert.ToString(datetime[i + 3], 2);
-                    for (int j = 0; j < str.Length; j++)
+                    String str = Convert.ToString(datetime[i + 3], 2).PadLeft(8, '0');
+                    for (int j = 0; j < str.Length && i * 8 + j < values.Length; j++)
                     {
                         try
                         {

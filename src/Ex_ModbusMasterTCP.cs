@@ -204,9 +204,9 @@ namespace SharpExModule
         }
 
         /// <summary>
-        /// Receive loop. Runs until the status leaves Success. A receive exception is treated as
-        /// transient: sleep 15 ms and try again. Receive returning 0 means the peer closed the
-        /// connection.
+        /// Receive loop. Runs until the status leaves Success. Receive returning 0 means the peer
+        /// closed the connection, and a receive exception means the connection failed or was
+        /// closed: either way CloseSlave closes the socket and sets the status to Fail.
         /// </summary>
         private void readRecDataThreadFun()
         {
@@ -221,7 +221,6 @@ namespace SharpExModule
                     recLength = connectSocket.Receive(recBufferArray);
                     if (recLength == 0)       //the connection has been closed
                     {
-                        connStatus_ = ConnStatus.Fail;
                         this.CloseSlave();
                         break;
                     }
@@ -232,6 +231,7 @@ namespace SharpExModule
                 }
                 catch (Exception ex)
                 {
+                    this.CloseSlave();
                     Thread.Sleep(15);
                 }
             }

@@ -213,10 +213,9 @@ namespace SharpExModule
                 {
                     count = socket.Receive(buffer);
                     // Receive returning 0 means the peer closed the connection gracefully, so the
-                    // connection is torn down.
+                    // connection is torn down; CloseSlave sets the status to Fail.
                     if (count == 0)
                     {
-                        status = ConnStatus.Fail;
                         CloseSlave();
                         break;
                     }
@@ -231,8 +230,9 @@ namespace SharpExModule
                 }
                 catch (Exception)
                 {
-                    // Receive errors do not end the loop while status is still Success. The short
-                    // sleep keeps a repeating failure from spinning the CPU.
+                    // A receive error means the connection failed or was closed, so it is torn
+                    // down as well and the loop ends.
+                    CloseSlave();
                     Thread.Sleep(15);
                 }
             }
@@ -504,12 +504,12 @@ namespace SharpExModule
             if (CheckResponse(recBuf) == true)
             {
                 // Data starts at index 9. Bit j of data byte i, counted from the least significant
-                // bit, maps to values[i * 8 + j]. The binary text has no leading zeros, so it is
-                // read from its right end.
+                // bit, maps to values[i * 8 + j]. The binary text is padded to eight digits and
+                // read from its right end; the bound ignores padding bits in the last byte.
                 for (int indexi = 0; indexi < recBuf.Length - 9; indexi++)
                 {
-                    string temp = Convert.ToString(recBuf[indexi + 9], 2);
-                    for (int indexj = 0; indexj < temp.Length; indexj++)
+                    string temp = Convert.ToString(recBuf[indexi + 9], 2).PadLeft(8, '0');
+                    for (int indexj = 0; indexj < temp.Length && indexi * 8 + indexj < values.Length; indexj++)
                     {
                         try
                         {
@@ -586,8 +586,8 @@ namespace SharpExModule
             {
                 for (int indexi = 0; indexi < recBuf.Length - 9; indexi++)
                 {
-                    string temp = Convert.ToString(recBuf[indexi + 9], 2);
-                    for (int indexj = 0; indexj < temp.Length; indexj++)
+                    string temp = Convert.ToString(recBuf[indexi + 9], 2).PadLeft(8, '0');
+                    for (int indexj = 0; indexj < temp.Length && indexi * 8 + indexj < values.Length; indexj++)
                     {
                         try
                         {

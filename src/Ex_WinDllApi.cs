@@ -106,19 +106,20 @@ namespace SharpExModule
         public static extern Int32 MoveWindow(IntPtr hwnd, int x, int y, int nWidth, int nHeight, bool bRepaint);
 
         [DllImport("advapi32.dll", EntryPoint = "RegCloseKey", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, SetLastError = true, ExactSpelling = true)]
-        public static extern int RegCloseKey(int hKey);
+        public static extern int RegCloseKey(IntPtr hKey);
 
         /// <summary>
-        /// Returns 0 on success. The opened key must be released with RegCloseKey.
+        /// Returns 0 on success. The opened key must be released with RegCloseKey. Keys are
+        /// pointer-sized handles; a predefined root key is its 32-bit value sign-extended.
         /// </summary>
         [DllImport("advapi32.dll", EntryPoint = "RegOpenKeyA", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, SetLastError = true, ExactSpelling = true)]
-        public static extern int RegOpenKey(uint hKey, string lpSubKey, ref Int32 phkResult);
+        public static extern int RegOpenKey(IntPtr hKey, string lpSubKey, ref IntPtr phkResult);
 
         /// <summary>
         /// Both strings must be preallocated to at least the lengths passed in the lpcb arguments.
         /// Enumeration ends when the call returns 259.
         /// </summary>
         [DllImport("advapi32.dll", EntryPoint = "RegEnumValueA", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, SetLastError = true, ExactSpelling = true)]
-        public static extern int RegEnumValue(Int32 hKey, Int32 dwIndex, [MarshalAs(UnmanagedType.VBByRefStr)] ref string lpValueName, ref Int32 lpcbValueName, Int32 lpReserved, Int32 lpType, [MarshalAs(UnmanagedType.VBByRefStr)] ref string lpData, ref Int32 lpcbData);
+        public static extern int RegEnumValue(IntPtr hKey, Int32 dwIndex, [MarshalAs(UnmanagedType.VBByRefStr)] ref string lpValueName, ref Int32 lpcbValueName, IntPtr lpReserved, IntPtr lpType, [MarshalAs(UnmanagedType.VBByRefStr)] ref string lpData, ref Int32 lpcbData);
     }
 }

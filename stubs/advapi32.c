@@ -2,8 +2,11 @@
  * SharpExModule's Ex_ModbusHelp.GetSerialPortNames calls through Ex_WinDllApi. The registry is a
  * folder named by the environment variable SHARPEX_REGISTRY: a key is a subfolder
  * (HKEY_LOCAL_MACHINE\HARDWARE\DEVICEMAP\SERIALCOMM is HKEY_LOCAL_MACHINE/HARDWARE/DEVICEMAP/SERIALCOMM
- * under it), a value is a file whose name is the value's name and whose content is its data. */
+ * under it), a value is a file whose name is the value's name and whose content is its data.
+ * Keys are pointer-sized handles, as HKEY is, and a predefined root key is its 32-bit value
+ * sign-extended. */
 #include <dirent.h>
+#include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -18,18 +21,18 @@
 
 static char *open_keys[MAX_KEYS];     /* handle h is the folder open_keys[h - 1] */
 
-static const char *root_name(unsigned int hkey)
+static const char *root_name(intptr_t hkey)
 {
     switch (hkey) {
-    case 0x80000000: return "HKEY_CLASSES_ROOT";
-    case 0x80000001: return "HKEY_CURRENT_USER";
-    case 0x80000002: return "HKEY_LOCAL_MACHINE";
-    case 0x80000003: return "HKEY_USERS";
+    case (intptr_t)(int32_t)0x80000000: return "HKEY_CLASSES_ROOT";
+    case (intptr_t)(int32_t)0x80000001: return "HKEY_CURRENT_USER";
+    case (intptr_t)(int32_t)0x80000002: return "HKEY_LOCAL_MACHINE";
+    case (intptr_t)(int32_t)0x80000003: return "HKEY_USERS";
     default: return NULL;
     }
 }
 
-int RegOpenKeyA(unsigned int hkey, const char *subkey, int *result)
+int RegOpenKeyA(intptr_t hkey, const char *subkey, intptr_t *result)
 {
     const char *registry = getenv("SHARPEX_REGISTRY");
     const char *root = root_name(hkey);
@@ -55,12 +58,12 @@ int RegOpenKeyA(unsigned int hkey, const char *subkey, int *result)
 }
 
 /* The folder of an open key, or NULL for a handle that is not open. */
-static char *key_folder(int hkey)
+static char *key_folder(intptr_t hkey)
 {
     return hkey >= 1 && hkey <= MAX_KEYS ? open_keys[hkey - 1] : NULL;
 }
 
-int RegCloseKey(int hkey)
+int RegCloseKey(intptr_t hkey)
 {
     if (!key_folder(hkey))
         return ERROR_INVALID_HANDLE;
@@ -81,7 +84,7 @@ static int is_value(const struct dirent *entry)
 
 /* Values come in name order. The data is returned as a string with its terminating NUL, and
  * *data_len counts that NUL, as for REG_SZ. */
-int RegEnumValueA(int hkey, int index, char *name, int *name_len, int reserved, int *type,
+int RegEnumValueA(intptr_t hkey, int index, char *name, int *name_len, int *reserved, int *type,
                   char *data, int *data_len)
 {
     const char *folder = key_folder(hkey);

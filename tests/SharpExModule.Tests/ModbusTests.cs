@@ -83,7 +83,8 @@ static class Slave
         Assert.True(master.Write0x05(1, (ushort)(at + 20), true), master.errorStatusMessage);
         Assert.True(master.Write0x06(1, (ushort)(at + 12), 7L), master.errorStatusMessage);
 
-        var coils = new bool[10];
+        // Arrays that still hold true values, as a polling caller reuses them.
+        var coils = Enumerable.Repeat(true, 10).ToArray();
         Assert.True(master.Read0x01(1, at, ref coils), master.errorStatusMessage);
         Assert.Equal(Coils, coils);
         var coil = new bool[1];
@@ -92,7 +93,7 @@ static class Slave
         var registers = new long[3];
         Assert.True(master.Read0x03(1, (ushort)(at + 10), ref registers), master.errorStatusMessage);
         Assert.Equal(new long[] { 300, 0xABCD, 7 }, registers);
-        var inputs = new bool[7];
+        var inputs = Enumerable.Repeat(true, 7).ToArray();
         Assert.True(master.Read0x02(1, (ushort)2, ref inputs), master.errorStatusMessage);
         Assert.Equal(DiscreteInputs(2, 7), inputs);
         var inputRegisters = new long[3];
@@ -232,13 +233,13 @@ public class ModbusRtuV1Tests
             Assert.True(master.Write0x05(1, 60, true), master.LastErrorMessage);
             Assert.True(master.Write0x06(1, 52, -21555), master.LastErrorMessage);
 
-            var coils = new bool[10];
+            var coils = Enumerable.Repeat(true, 10).ToArray();
             Assert.True(master.Read0x01(1, 50, ref coils), master.LastErrorMessage);
             Assert.Equal(Slave.Coils, coils);
             var registers = new short[3];
             Assert.True(master.Read0x03(1, 50, ref registers), master.LastErrorMessage);
             Assert.Equal(new short[] { 300, -2, -21555 }, registers);
-            var inputs = new bool[7];
+            var inputs = Enumerable.Repeat(true, 7).ToArray();
             Assert.True(master.Read0x02(1, 2, ref inputs), master.LastErrorMessage);
             Assert.Equal(Slave.DiscreteInputs(2, 7), inputs);
             var inputRegisters = new short[2];
