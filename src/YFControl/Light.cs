@@ -21,6 +21,7 @@ namespace SharpExModule.YFControl
         private ushort _LightSize;
         private Bitmap _Image;
         private short _FontSpacing;
+        private System.Threading.Tasks.Task _FlickerTask;
         private IContainer components;
 
         [Category("指示灯")]
@@ -194,9 +195,9 @@ namespace SharpExModule.YFControl
                     // outline ring and the filled centre.
                     g.FillEllipse(s, new RectangleF(4, 4, _LightSize - 6, _LightSize - 6));
 
-                    // The caption starts 2 pixels below the bottom of the control area reserved
-                    // for the lamp.
-                    int TextY = _LightSize + 5;
+                    // The caption starts right below the control area reserved for the lamp, so
+                    // the height above holds all of it.
+                    int TextY = _LightSize + 3;
                     // This centres the caption under the lamp; if the caption is wider than the
                     // control, it is clamped to start at the left edge.
                     int TextX = (Width - TextWidth) / 2;
@@ -215,8 +216,13 @@ namespace SharpExModule.YFControl
                     }
 
                     // A copy is kept so that Paint can redraw the last image without measuring
-                    // again; the local bitmap is disposed below.
+                    // again; the local bitmap, the previous copy, the pens and brushes are disposed.
+                    if (_Image != null)
+                        _Image.Dispose();
                     _Image = (Bitmap)bit.Clone();
+                    p.Dispose();
+                    s.Dispose();
+                    brushText.Dispose();
                     g.Dispose();
                     g = CreateGraphics();
                     g.Clear(BackColor);
@@ -243,9 +249,10 @@ namespace SharpExModule.YFControl
         }
         void checkFlicker()
         {
-            // Each call starts a background loop that runs only while _IsFlicker is true; setting
-            // it to false ends the loop after its current sleep.
-            System.Threading.Tasks.Task.Factory.StartNew(LoopTask);
+            // Each call queues a background loop that runs only while _IsFlicker is true; setting
+            // it to false ends the loop after its current sleep. A loop starts only when the one
+            // before it has ended, so two never toggle the lamp together.
+            _FlickerTask = _FlickerTask == null ? System.Threading.Tasks.Task.Factory.StartNew(LoopTask) : _FlickerTask.ContinueWith(t => LoopTask());
         }
         protected override void Dispose(bool disposing)
         {
@@ -284,9 +291,9 @@ namespace SharpExModule.YFControl
                 System.Threading.Thread.Sleep(_FlickerInterval);
             }
             // When blinking stops, the lamp always ends in the off state, whatever state it was in
-            // before.
+            // before; it is redrawn on the UI thread, as in the loop.
             _SwitchStatus = false;
-            Refresh();
+            this.Invoke(new EventHandler(LoopTask_refesh));
         }
         void LoopTask_refesh(object sender, EventArgs e)
         {

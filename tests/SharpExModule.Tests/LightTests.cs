@@ -75,6 +75,20 @@ public class LightTests
             Ui.Pump(200);
             Assert.Equal(2, seen.Count);
             Assert.False(light.SwitchStatus);
+
+            // Started twice, it still blinks once an interval.
+            light.FlickerInterval = 300;
+            light.IsFlicker = true;
+            light.IsFlicker = true;
+            var samples = new List<bool>();
+            for (int i = 0; i < 4; i++)
+            {
+                Ui.Pump(i == 0 ? 150 : 300);
+                samples.Add(light.SwitchStatus);
+            }
+            light.IsFlicker = false;
+            Ui.Pump(400);
+            Assert.Equal(new[] { true, false, true, false }, samples);
         }
     }
 }
