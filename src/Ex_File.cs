@@ -17,7 +17,6 @@ namespace SharpExModule
                 using (FileStream wf = new FileStream(filePath, FileMode.Create))
                 {
                     wf.Write(data, 0, data.Length);
-                    wf.Close();
                 }
             }
             catch (Exception)
