@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using System.Runtime.CompilerServices;
 using System.Diagnostics;
 
 namespace SharpExModule
 {
     public static class Ex_Byte
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] SubByteReplace(this byte[] lpByte, byte[] lpSubByte, byte[] lpReplaceByte)
         {
             List<int> IndexArray = new List<int>();
@@ -73,13 +71,11 @@ namespace SharpExModule
             return NewList.ToArray();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] GetByteArrayLeft(this byte[] lpByte, int lpCount)
         {
             return GetByteArrayMiddle(lpByte, 0, lpCount);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] GetByteArrayRight(this byte[] lpByte, int lpCount)
         {
             // For length 5 and lpCount 3 the start is 2, giving bytes 2 to 4. A count above the
@@ -87,7 +83,6 @@ namespace SharpExModule
             return GetByteArrayMiddle(lpByte, lpByte.Length - lpCount, lpCount);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] GetByteArrayMiddle(this byte[] lpByte, int lpStartIndex, int lpCount)
         {
             List<byte> TempList = new List<byte> { };
@@ -112,7 +107,6 @@ namespace SharpExModule
             return TempList.ToArray();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool ByteArrayOutConsole(byte[] lpByte)
         {
             Console.Write("[");
@@ -130,7 +124,6 @@ namespace SharpExModule
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool ByteArrayOutDebug(byte[] lpByte)
         {
             Trace.Write("[");
@@ -147,7 +140,6 @@ namespace SharpExModule
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static List<byte[]> SplitByteArray(this byte[] lpByte, byte[] lpSeparatorByte, int lpCount)
         {
             List<byte[]> NewList = new List<byte[]> { };
@@ -241,7 +233,6 @@ namespace SharpExModule
             return NewList;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string ByteArrayToString(this byte[] lpByte)
         {
             // Encoding.Default is the system ANSI code page, so the text depends on the machine it

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using System.Runtime.CompilerServices;
 
 namespace SharpExModule
 {
@@ -9,7 +8,6 @@ namespace SharpExModule
         /// <summary>
         /// GB2312 -&gt; UTF8
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GB2312ToUTF8(this string lpString)
         {
             // The string is turned into GB2312 bytes before conversion and the UTF-8 bytes are read
@@ -21,7 +19,6 @@ namespace SharpExModule
         /// <summary>
         /// GB2312 -&gt; UTF8
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] GB2312ToUTF8(this byte[] lpByte)
         {
             // Encoding.Convert decodes the bytes as GB2312 and encodes them as UTF-8.
@@ -31,7 +28,6 @@ namespace SharpExModule
         /// <summary>
         /// UTF8 -&gt; GB2312
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string UTF8ToGB2312(this string lpString)
         {
             // As in GB2312ToUTF8, the bytes going in are UTF-8 and the bytes coming out are read
@@ -43,7 +39,6 @@ namespace SharpExModule
         /// <summary>
         /// UTF8 -&gt; GB2312
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] UTF8ToGB2312(this byte[] lpByte)
         {
             return Encoding.Convert(Encoding.GetEncoding("UTF-8"), Encoding.GetEncoding("GB2312"), lpByte);

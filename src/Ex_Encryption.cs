@@ -12,7 +12,6 @@ namespace SharpExModule
         /// <summary>
         /// 3DES加密
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static String Encrypt3Des(this String encryStr, String key)
         {
             try
@@ -50,7 +49,6 @@ namespace SharpExModule
         /// <summary>
         /// 3DES密文解密
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static String Decrypt3Des(this String decryStr, String key)
         {
             try
@@ -82,7 +80,6 @@ namespace SharpExModule
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static string Md5(string str)
         {
             MD5 md5 = new MD5CryptoServiceProvider();
@@ -96,7 +93,6 @@ namespace SharpExModule
             return result1;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static string Md5(byte[] inputBytes)
         {
             MD5 md5 = new MD5CryptoServiceProvider();
@@ -109,7 +105,6 @@ namespace SharpExModule
             return sb.ToString();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static string BytesToHexString(byte[] bytes)
         {
             string hString = "";
@@ -121,7 +116,6 @@ namespace SharpExModule
             return hString;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static byte[] HexStringToBytes(string str)
         {
             str = str.Replace("-", "");
@@ -138,7 +132,6 @@ namespace SharpExModule
             return returnBytes;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static string EasyEncryptString(this string str, string pass, Encoding encoding = null)
         {
             if (encoding == null)
@@ -159,7 +152,6 @@ namespace SharpExModule
             return BytesToHexString(charsEncry.ToArray()) + passmd5.ToUpper();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static string EasyDecryptString(this string str, string pass, Encoding encoding = null)
         {
             if (encoding == null)

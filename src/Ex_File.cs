@@ -9,7 +9,6 @@ namespace SharpExModule
         /// <summary>
         /// 将字节数组写入指定文件
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static bool WriteFile(string filePath, byte[] data)
         {
             try
@@ -29,7 +28,6 @@ namespace SharpExModule
         /// <summary>
         /// 读取指定文件返回字节数组
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static byte[] ReadFile(string filePath)
         {
             if (File.Exists(filePath) == false)
@@ -50,7 +48,6 @@ namespace SharpExModule
             return data;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static string selectOpenFilePath(string filter)
         {
             OpenFileDialog ofd = new OpenFileDialog();
@@ -63,7 +60,6 @@ namespace SharpExModule
             return "";
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static string selectSaveFilePath(string filter, string defaultExt)
         {
             SaveFileDialog ofd = new SaveFileDialog();
@@ -77,7 +73,6 @@ namespace SharpExModule
             return "";
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static bool EasyWriteLog(string fileName, string text, string dateTimeFormat = "yyyy-MM-dd HH:mm:ss.fff")
         {
             try

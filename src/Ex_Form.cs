@@ -5,7 +5,6 @@ namespace SharpExModule
 {
     public static class Ex_Form
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void ControlsRounded(IntPtr hwnd, int controlsWidth, int controlsHeight, int roundWidth, int roundHeight)
         {
             IntPtr ptr = Ex_WinDllApi.CreateRoundRectRgn(0, 0, controlsWidth, controlsHeight, roundWidth, roundHeight);
@@ -14,7 +13,6 @@ namespace SharpExModule
                 Ex_WinDllApi.DeleteObject(ptr);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void PerformDelegate(Control controls, Action action)
         {
             controls.Invoke(new EventHandler((x, y) => { action(); }));

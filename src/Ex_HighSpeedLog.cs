@@ -24,25 +24,19 @@ namespace SharpExModule
         /// </summary>
         public string LogFile
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return myLogFile; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { myLogFile = value; }
         }
 
         public string DateTimeFormat
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return myDateTimeFormat; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { myDateTimeFormat = value; }
         }
 
         public string PrefixChar
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return myPrefixChar; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { myPrefixChar = value; }
         }
 
@@ -51,33 +45,25 @@ namespace SharpExModule
         /// </summary>
         public UInt32 BufferSize
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return myBufferSize; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { myBufferSize = value; }
         }
 
         public string LineEndChar
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return myLineEndChar; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { myLineEndChar = value; }
         }
 
         public bool EnableLogDirectory
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return enableLogDirectory; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { enableLogDirectory = value; }
         }
 
         public string LogDirectory
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return logDirectory; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
                 logDirectory = value.Trim();
@@ -99,7 +85,6 @@ namespace SharpExModule
         /// <summary>
         /// Ex_HighSpeedLog 构造方法
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Ex_HighSpeedLog()
         {
             logDirectory = Application.StartupPath + "\\Log\\";
@@ -120,7 +105,6 @@ namespace SharpExModule
         /// Ex_HighSpeedLog 构造方法
         /// </summary>
         /// <param name="logFile">日志文件路径</param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Ex_HighSpeedLog(string logFile)
         {
             logDirectory = Application.StartupPath + "\\Log\\";
@@ -130,7 +114,6 @@ namespace SharpExModule
         /// <summary>
         /// Ex_HighSpeedLog 构造方法
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Ex_HighSpeedLog(string logFile, string dateTimeFormat)
         {
             logDirectory = Application.StartupPath + "\\Log\\";
@@ -141,7 +124,6 @@ namespace SharpExModule
         /// <summary>
         /// Ex_HighSpeedLog 构造方法
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Ex_HighSpeedLog(string logFile, string dateTimeFormat, string prefixChar)
         {
             logDirectory = Application.StartupPath + "\\Log\\";
@@ -150,7 +132,6 @@ namespace SharpExModule
             myPrefixChar = prefixChar;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public bool OpenLog()
         {
             if (fileWriter == null)
@@ -193,7 +174,6 @@ namespace SharpExModule
             return true;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void ColseLog()
         {
             if (OpenLog())
@@ -216,7 +196,6 @@ namespace SharpExModule
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void LogWriterThread()
         {
             ulong last = 0;
@@ -258,7 +237,6 @@ namespace SharpExModule
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public bool WriteLineLog(string log)
         {
             if (OpenLog())
@@ -278,7 +256,6 @@ namespace SharpExModule
             return false;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public bool WriteLog(string log)
         {
             if (OpenLog())

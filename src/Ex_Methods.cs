@@ -9,7 +9,6 @@ namespace SharpExModule
         /// <summary>
         /// string 转 Int32
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static int ToInt32(this string value)
         {
             return Ex_Numerical.ToInt32(value);
@@ -18,7 +17,6 @@ namespace SharpExModule
         /// <summary>
         /// string 转 Int64
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static long ToInt64(this string value)
         {
             return Ex_Numerical.ToInt64(value);
@@ -27,7 +25,6 @@ namespace SharpExModule
         /// <summary>
         /// string 转 double
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static double ToDouble(this string value)
         {
             return Ex_Numerical.ToDouble(value);
@@ -36,7 +33,6 @@ namespace SharpExModule
         /// <summary>
         /// string 转 decimal
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static decimal ToDecimal(this string value)
         {
             return Ex_Numerical.ToDecimal(value);
@@ -45,7 +41,6 @@ namespace SharpExModule
         /// <summary>
         /// string 转 float
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static float ToSingle(this string value)
         {
             return Ex_Numerical.ToSingle(value);
@@ -54,7 +49,6 @@ namespace SharpExModule
         /// <summary>
         /// string 转 Int8
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static sbyte ToSByte(this string value)
         {
             return Ex_Numerical.ToSByte(value);
@@ -63,7 +57,6 @@ namespace SharpExModule
         /// <summary>
         /// string 转 UInt16
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static ushort ToUInt16(this string value)
         {
             return Ex_Numerical.ToUInt16(value);
@@ -72,7 +65,6 @@ namespace SharpExModule
         /// <summary>
         /// string 转 UInt32
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static uint ToUInt32(this string value)
         {
             return Ex_Numerical.ToUInt32(value);
@@ -81,7 +73,6 @@ namespace SharpExModule
         /// <summary>
         /// string 转 UInt64
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static ulong ToUInt64(this string value)
         {
             return Ex_Numerical.ToUInt64(value);
@@ -91,7 +82,6 @@ namespace SharpExModule
         /// hex字符转byte[]
         /// </summary>
         /// <param name="value">hex字符串</param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static byte[] HexToByteArray(this string value)
         {
             return Ex_ModbusHelp.HexToByteArray(value);
@@ -100,7 +90,6 @@ namespace SharpExModule
         /// <summary>
         /// string 转 HEXTOLONG
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static long HexToLong(this string value)
         {
             return Ex_ModbusHelp.HexToLong(value);
@@ -109,7 +98,6 @@ namespace SharpExModule
         /// <summary>
         /// char 转 byte
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static byte ToByte(this char value)
         {
             return Ex_Numerical.ToByte(value);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 
 namespace SharpExModule
 {
@@ -12,7 +11,6 @@ namespace SharpExModule
         /// <summary>
         /// 该方法 只能读取本机注册到 windows 系统 的串口号
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String[] GetSerialPortNames()
         {
             String[] Names = null;
@@ -91,7 +89,6 @@ namespace SharpExModule
 
         #region 用于 字节数组(之间) 类型转换
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String byteArrayToHex(this Byte[] arryByte)
         {
             String hex = null;
@@ -116,13 +113,11 @@ namespace SharpExModule
             return hex.ToUpper().Trim();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String byteToHex(this Byte pByte)
         {
             return byteArrayToHex(new Byte[] { pByte });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Byte[] HexToByteArray(String hexText)
         {
             // Spaces are removed first, so "01 0A" parses as {0x01, 0x0A}; a trailing odd digit is
@@ -148,7 +143,6 @@ namespace SharpExModule
 
         #region 用于 系统寄存器数据(16进制字符)相关 数据类型转换
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Int64 HexToLong(String hexText)
         {
             Int64 num;
@@ -167,7 +161,6 @@ namespace SharpExModule
         /// <summary>
         /// 获取 16进制字符串
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String longToHex(Int64 pLong)
         {
             String hex = null;
@@ -187,7 +180,6 @@ namespace SharpExModule
         /// <summary>
         /// 获取指定长度 16进制字符串，未进行单个16进制的补码
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String longToHex(Int64 pLong, uint len)
         {
             String hex = null;
@@ -206,7 +198,6 @@ namespace SharpExModule
         /// <summary>
         /// 将 long 数字转换为 short 范围之内的 补码数据
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static short[] longToShort(Int64[] values)
         {
             short[] objs = new short[values.Length];
@@ -234,7 +225,6 @@ namespace SharpExModule
         /// <summary>
         /// 将 long 数字转换为 short 范围之内的 补码数据
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static short longToShort(long value)
         {
             return longToShort(new long[] { value })[0];

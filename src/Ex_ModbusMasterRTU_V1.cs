@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 
 namespace SharpExModule
 {
@@ -15,7 +14,6 @@ namespace SharpExModule
         private string lastErrorMessage;
         public string LastErrorMessage
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return lastErrorMessage;
@@ -23,20 +21,17 @@ namespace SharpExModule
 
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Ex_ModbusMasterRTU_V1()
         {
             serialPort = new SerialPort();
             dataReadTimeout = 500;
             lastErrorMessage = "";
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetDataReadTimeout(int Timeout) //Set the timeout of reading data from modbus port.
         {
             dataReadTimeout = Timeout;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetLastError(string message) //输出log为String，输入
         {
             lastErrorMessage = message;
@@ -44,7 +39,6 @@ namespace SharpExModule
             Trace.WriteLine(message);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool OpenPort(string portName, int baudRate, Parity parity, int databits, StopBits stopBits) //open modbus port
         {
             if (serialPort.IsOpen)
@@ -72,7 +66,6 @@ namespace SharpExModule
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool ClosePort() //close modbus port
         {
             if (serialPort.IsOpen)
@@ -95,7 +88,6 @@ namespace SharpExModule
                 return true;
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public byte[] ReadDateToEnd() //input Received data of modbus port.
         {
             if(!serialPort.IsOpen)
@@ -107,7 +99,6 @@ namespace SharpExModule
             serialPort.Read(duXieRes, 0, duXieRes.Length);
             return duXieRes;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public byte[] ReadDate(int byteCount, int timeOut) //input Received data of modbus port.
         {
             List<byte> duXieRes = new List<byte>();
@@ -144,7 +135,6 @@ namespace SharpExModule
             return duXieRes.ToArray();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool WriteLine(string data) //输入字符串，发送字符串
         {
             lastErrorMessage = "";
@@ -165,7 +155,6 @@ namespace SharpExModule
             }
             return false;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Write(string data) //输入字符串，发送字符串
         {
             if (!serialPort.IsOpen)
@@ -185,7 +174,6 @@ namespace SharpExModule
             }
             return false;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Write(byte[] buffer, int offset, int count) //输入字节数组，发送字节数据
         {
             if (!serialPort.IsOpen)
@@ -206,7 +194,6 @@ namespace SharpExModule
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool EmptyInputBuffer()
         {
             if (!serialPort.IsOpen)
@@ -225,7 +212,6 @@ namespace SharpExModule
             }
             return false;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool EmptyOutputBuffer()
         {
             if (!serialPort.IsOpen)
@@ -251,7 +237,6 @@ namespace SharpExModule
         /// high byte to date[1], the order used on the wire. It returns false without touching date
         /// when date has fewer than 2 bytes or bytes has 2 or fewer.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool CalculateCrc(byte[] bytes, ref byte[] date)
         {
             //0XFFFF
@@ -285,7 +270,6 @@ namespace SharpExModule
 
             return true;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private byte[] ShortToBytes(Int16 i)
         {
             String value = "";
@@ -310,7 +294,6 @@ namespace SharpExModule
             }
             return huanChongQu.ToArray();
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private String ByteToHex(int i)
         {
             String value = "00";
@@ -328,7 +311,6 @@ namespace SharpExModule
             return value;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void BuildFrame(byte id, byte func, UInt16 address, UInt16 value, ref byte[] td)
         {
             byte[] crcBytes = new byte[2];
@@ -341,7 +323,6 @@ namespace SharpExModule
             td[td.Length - 2] = crcBytes[0];
             td[td.Length - 1] = crcBytes[1];
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool CheckCrc(byte[] date)
         {
             if (date.Length <= 1)
@@ -364,7 +345,6 @@ namespace SharpExModule
         /// Writes one holding register with function 0x06. The slave should echo the 8-byte
         /// request, so only the reply's length and CRC are checked, not its content.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Write0x06(byte address, UInt16 start, Int16 values)//功能码：0x06写单个寄存器。例SF06(address,addr,value)。
         {
             //判断串口是否打开
@@ -425,7 +405,6 @@ namespace SharpExModule
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Write0x10(byte address, UInt16 start, Int16[] values)//功能码：0x10连续写多个寄存器。例：SF10(address.addr，values)
         {
             UInt16 len = (UInt16)values.Length;
@@ -483,7 +462,6 @@ namespace SharpExModule
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Write0x0F(byte address, UInt16 start, bool[] values) //功能码：0x0F连续写多个线圈。例：SF0F(address.addr，values)
         {
             UInt16 len = (UInt16)values.Length;
@@ -571,7 +549,6 @@ namespace SharpExModule
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Write0x05(byte address, UInt16 start, bool values) //功能码：0x05 写单个线圈。例：SF05(address,addr,value)。
         {
             //判断串口是否打开
@@ -623,7 +600,6 @@ namespace SharpExModule
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Read0x03(byte address, UInt16 start, ref Int16[] values)//功能码：0x03 读多个寄存器（保持寄存器）。例：SF03(address,star,read_value/返回值)
         {
             UInt16 len = (UInt16)values.Length;
@@ -680,7 +656,6 @@ namespace SharpExModule
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Read0x04(byte address, UInt16 start, ref Int16[] values) //功能码：0x04 读多个寄存器（输入寄存器）。例：SF04(address,star,read_value/返回值)
         {
             UInt16 len = (UInt16)values.Length;
@@ -735,7 +710,6 @@ namespace SharpExModule
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Read0x01(byte address, UInt16 start, ref bool[] values) //功能码：0x01 读多个线圈。例：SF01(address.addr，len/length)。
         {
             UInt16 len = (UInt16)values.Length;
@@ -810,7 +784,6 @@ namespace SharpExModule
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Read0x02(byte address, UInt16 start, ref bool[] values)//功能码：0x02 读多个寄存器（离散输入）。例：SF02(address.addr,len/length)。
         {
             UInt16 len = (UInt16)values.Length;

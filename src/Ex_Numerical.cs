@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Runtime.CompilerServices;
 
 namespace SharpExModule
 {
@@ -12,7 +11,6 @@ namespace SharpExModule
         /// <summary>
         /// 从大到小排序，返回新数组
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static int[] SortingBigToSmall(int[] array)
         {
             return array.OrderByDescending(x => x).ToArray();
@@ -21,7 +19,6 @@ namespace SharpExModule
         /// <summary>
         /// 取数组中大于 value 的最小值，没有时返回 -1
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static int GetIntArrayBigCount(int[] array, int value)
         {
             int result = -1;
@@ -33,37 +30,27 @@ namespace SharpExModule
             return result;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static int ToInt32(string value) { return Parse(() => Convert.ToInt32(value)); }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static long ToInt64(string value) { return Parse(() => Convert.ToInt64(value)); }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static double ToDouble(string value) { return Parse(() => Convert.ToDouble(value)); }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static decimal ToDecimal(string value) { return Parse(() => Convert.ToDecimal(value)); }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static float ToSingle(string value) { return Parse(() => Convert.ToSingle(value)); }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static sbyte ToSByte(string value) { return Parse(() => Convert.ToSByte(value)); }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ushort ToUInt16(string value) { return Parse(() => Convert.ToUInt16(value)); }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static uint ToUInt32(string value) { return Parse(() => Convert.ToUInt32(value)); }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ulong ToUInt64(string value) { return Parse(() => Convert.ToUInt64(value)); }
 
         /// <summary>
         /// 字符转 byte：字符的编码值，超出 byte 范围时为 0
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte ToByte(char value) { return Parse(() => Convert.ToByte(value)); }
 
         // Text that does not convert gives 0, as Ex_ModbusHelp.HexToLong does.
