@@ -62,11 +62,11 @@ namespace SharpExModule
                 using (TripleDESCryptoServiceProvider tDESalg = new TripleDESCryptoServiceProvider())
                 {
                     tDESalg.Mode = CipherMode.ECB;
-                    using (CryptoStream encryptStream = new CryptoStream(memoryStream, tDESalg.CreateDecryptor(keyArray, IV), CryptoStreamMode.Write))
+                    using (CryptoStream decryptStream = new CryptoStream(memoryStream, tDESalg.CreateDecryptor(keyArray, IV), CryptoStreamMode.Write))
                     {
-                        encryptStream.Write(toDecryptArray, 0, toDecryptArray.Length);
-                        encryptStream.FlushFinalBlock();
-                        encryptStream.Close();
+                        decryptStream.Write(toDecryptArray, 0, toDecryptArray.Length);
+                        decryptStream.FlushFinalBlock();
+                        decryptStream.Close();
                     }
                 }
                 string strResult = Encoding.Default.GetString(memoryStream.ToArray());

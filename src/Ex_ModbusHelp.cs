@@ -19,7 +19,6 @@ namespace SharpExModule
             const uint HKEY_LOCAL_MACHINE = 0x80000002;
             const String LS_PATH = "HARDWARE\\DEVICEMAP\\SERIALCOMM";
             IntPtr hKey = new IntPtr(-1);
-            int lpcbData = 0;
 
             int ret = Ex_WinDllApi.RegOpenKey(new IntPtr(unchecked((int)HKEY_LOCAL_MACHINE)), LS_PATH, ref hKey);//尝试读取该路径下的相关注册信息，读取成功结果为 0
 
@@ -31,23 +30,23 @@ namespace SharpExModule
                     int MAX_VALBUF = 255;
                     int ERROR_NO_MORE_ITEMS = 259;
                     String valueName = "".PadRight(MAX_VALBUF, ' ');
-                    int lpValueName = MAX_VALBUF;
                     int lpcbValueName = MAX_VALBUF;
+                    int lpcbData = MAX_VALBUF;
                     String valueBuf = "".PadRight(MAX_VALBUF, ' ');
                     // Enumeration stops only on ERROR_NO_MORE_ITEMS; other error codes still
                     // advance the index and move on to the next value.
-                    while (Ex_WinDllApi.RegEnumValue(hKey, index, ref valueName, ref lpValueName, IntPtr.Zero, IntPtr.Zero, ref valueBuf, ref lpcbValueName) != ERROR_NO_MORE_ITEMS)
+                    while (Ex_WinDllApi.RegEnumValue(hKey, index, ref valueName, ref lpcbValueName, IntPtr.Zero, IntPtr.Zero, ref valueBuf, ref lpcbData) != ERROR_NO_MORE_ITEMS)
                     {
-                        if (lpcbValueName > 0)
+                        if (lpcbData > 0)
                         {
                             // The registry data length counts the terminating null, so it is
                             // dropped before taking the port name, also where the returned
                             // string already ends before it.
-                            if (lpcbValueName > valueBuf.Length || valueBuf[(lpcbValueName - 1)] == '\0')
+                            if (lpcbData > valueBuf.Length || valueBuf[(lpcbData - 1)] == '\0')
                             {
-                                lpcbValueName--;
+                                lpcbData--;
                             }
-                            _list.Add(valueBuf.Substring(0, lpcbValueName));
+                            _list.Add(valueBuf.Substring(0, lpcbData));
                         }
                         ++index;
                         // Name, data and length buffers are reset each pass because RegEnumValue
@@ -55,8 +54,8 @@ namespace SharpExModule
                         // may come back shorter than the lengths passed.
                         valueName = "".PadRight(MAX_VALBUF, ' ');
                         valueBuf = "".PadRight(MAX_VALBUF, ' ');
-                        lpValueName = MAX_VALBUF;
                         lpcbValueName = MAX_VALBUF;
+                        lpcbData = MAX_VALBUF;
                     }
                 }
             }

@@ -233,17 +233,17 @@ namespace SharpExModule
 
         /// <summary>
         /// Computes the Modbus CRC-16 (start 0xFFFF, reflected polynomial 0xA001) over every byte
-        /// except the last two, which are the CRC slot. It writes the low byte to date[0] and the
-        /// high byte to date[1], the order used on the wire. It returns false without touching date
-        /// when date has fewer than 2 bytes or bytes has 2 or fewer.
+        /// except the last two, which are the CRC slot. It writes the low byte to crc[0] and the
+        /// high byte to crc[1], the order used on the wire. It returns false without touching crc
+        /// when crc has fewer than 2 bytes or bytes has 2 or fewer.
         /// </summary>
-        private bool CalculateCrc(byte[] bytes, ref byte[] date)
+        private bool CalculateCrc(byte[] bytes, ref byte[] crc)
         {
             //0XFFFF
             ushort s_xor = 0xFFFF;
             byte low = 0xFF;
             byte high = 0xFF;
-            if(date.Length <= 1)
+            if(crc.Length <= 1)
             {
                 return false;
             }
@@ -265,8 +265,8 @@ namespace SharpExModule
                 }
             }
 
-            date[1] = high = (byte)((s_xor >> 8) & 0xFF);
-            date[0] = low = (byte)(s_xor & 0xFF);
+            crc[1] = high = (byte)((s_xor >> 8) & 0xFF);
+            crc[0] = low = (byte)(s_xor & 0xFF);
 
             return true;
         }
@@ -323,9 +323,9 @@ namespace SharpExModule
             td[td.Length - 2] = crcBytes[0];
             td[td.Length - 1] = crcBytes[1];
         }
-        private bool CheckCrc(byte[] date)
+        private bool CheckCrc(byte[] data)
         {
-            if (date.Length <= 1)
+            if (data.Length <= 1)
             {
                 return false;
             }
@@ -333,8 +333,8 @@ namespace SharpExModule
             byte[] crc;
             crc = new byte[2];
 
-            CalculateCrc(date, ref crc);
-            if (crc[0] == date[date.Length - 2] && crc[1] == date[date.Length - 1])
+            CalculateCrc(data, ref crc);
+            if (crc[0] == data[data.Length - 2] && crc[1] == data[data.Length - 1])
             {
                 return true;
             }
@@ -357,8 +357,8 @@ namespace SharpExModule
             // reply and break the length and CRC checks.
             EmptyInputBuffer();
             EmptyOutputBuffer();
-            byte[] sendDate = new byte[8];
-            byte[] datetime;
+            byte[] sendData = new byte[8];
+            byte[] recData;
             byte[] tempValue;
             // ShortToBytes returns a single byte for values below 0x100 (5 gives {0x05}), so only
             // a two-byte result is copied directly. Otherwise the value is split by shifts, which
@@ -366,27 +366,27 @@ namespace SharpExModule
             tempValue = ShortToBytes(values);
             if (tempValue.Length == 2)
             {
-                sendDate[4] = tempValue[0];
-                sendDate[5] = tempValue[1];
+                sendData[4] = tempValue[0];
+                sendData[5] = tempValue[1];
             }
             else
             {
-                sendDate[4] = (byte)(values >> 8);
-                sendDate[5] = (byte)values;
+                sendData[4] = (byte)(values >> 8);
+                sendData[5] = (byte)values;
             }
 
             // Value 0 is passed on purpose: BuildFrame leaves bytes 4 and 5 alone for function
             // 0x06, so the value placed above survives.
-            BuildFrame(address, 06, start, 0, ref sendDate);
+            BuildFrame(address, 06, start, 0, ref sendData);
 
             try
             {
-                Write(sendDate, 0, sendDate.Length);
+                Write(sendData, 0, sendData.Length);
                 //读取数据
-                datetime = ReadDate(8, dataReadTimeout);
-                if (datetime.Length != 8)
+                recData = ReadDate(8, dataReadTimeout);
+                if (recData.Length != 8)
                 {
-                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 8, datetime.Length));
+                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 8, recData.Length));
                     return false;
                 }
             }
@@ -396,7 +396,7 @@ namespace SharpExModule
                 return false;
             }
             //CRC校验
-            if (CheckCrc(datetime))
+            if (CheckCrc(recData))
             {
                 return true;
             }
@@ -416,35 +416,35 @@ namespace SharpExModule
             }
             EmptyInputBuffer();
             EmptyOutputBuffer();
-            byte[] sendDate = new byte[9 + 2 * len];
+            byte[] sendData = new byte[9 + 2 * len];
             // The byte count is cast to a byte, so it only matches the data when there are at most
             // 127 registers.
-            sendDate[6] = (byte)(len * 2);
-            byte[] datetime;
+            sendData[6] = (byte)(len * 2);
+            byte[] recData;
             byte[] tempValue;
             for (int i = 0; i < len; i++)
             {
                 tempValue = ShortToBytes(values[i]);
                 if(tempValue.Length == 2)
                 {
-                    sendDate[7 + 2 * i] = (byte)tempValue[0]; sendDate[8 + 2 * i] = tempValue[1];
+                    sendData[7 + 2 * i] = (byte)tempValue[0]; sendData[8 + 2 * i] = tempValue[1];
                 }
                 else
                 {
-                    sendDate[7 + 2 * i] = (byte)(values[i] >> 8); sendDate[8 + 2 * i] = (byte)values[i];
+                    sendData[7 + 2 * i] = (byte)(values[i] >> 8); sendData[8 + 2 * i] = (byte)values[i];
                 }
             }
-            BuildFrame(address, 0x10, start, len, ref sendDate);
+            BuildFrame(address, 0x10, start, len, ref sendData);
 
             try
             {
-                Write(sendDate, 0, sendDate.Length);
+                Write(sendData, 0, sendData.Length);
                 //读取数据
-                datetime = ReadDate(8, dataReadTimeout);
+                recData = ReadDate(8, dataReadTimeout);
                 //判断是否读取正确
-                if (datetime.Length != 8)
+                if (recData.Length != 8)
                 {
-                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 8, datetime.Length));
+                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 8, recData.Length));
                     return false;
                 }
             }
@@ -453,7 +453,7 @@ namespace SharpExModule
                 SetLastError("读取数据失败：" + ex.Message );
                 return false;
             }
-            if (CheckCrc(datetime))
+            if (CheckCrc(recData))
             {
                 return true;
             }
@@ -487,12 +487,12 @@ namespace SharpExModule
                 byteCount++;
             }
 
-            byte[] sendDate = new byte[7 + (int)byteCount + 2];
-            byte[] datetime;
+            byte[] sendData = new byte[7 + (int)byteCount + 2];
+            byte[] recData;
             byte[] tempValue;
             tempValue = ShortToBytes((Int16)byteCount);
 
-            sendDate[6] = tempValue[0];
+            sendData[6] = tempValue[0];
 
             String str = "";
             int index = 7;
@@ -503,7 +503,7 @@ namespace SharpExModule
                 if(i%8==0&& str != "")
                 {
                     byte[] tempbytes = ShortToBytes((Int16)Convert.ToInt32(str, 2));
-                    sendDate[index] = tempbytes[0];
+                    sendData[index] = tempbytes[0];
                     index++;
                     str = "";
                 }
@@ -516,22 +516,22 @@ namespace SharpExModule
                         str = "0";
                     }
                     byte[] tempbytes = ShortToBytes((Int16)Convert.ToInt32(str, 2));
-                    sendDate[index] = tempbytes[0];
+                    sendData[index] = tempbytes[0];
                     break;
                 }
                 str = ((values[i] == true) ? "1" : "0") + str;
             }
             // len goes into bytes 4 and 5 as the coil quantity, and byte 6 already holds the data
             // byte count.
-            BuildFrame(address, 0x0F, start, len, ref sendDate);
+            BuildFrame(address, 0x0F, start, len, ref sendData);
             try
             {
-                Write(sendDate, 0, sendDate.Length);
+                Write(sendData, 0, sendData.Length);
                 //读取数据
-                datetime = ReadDate(8, dataReadTimeout);
-                if (datetime.Length != 8)
+                recData = ReadDate(8, dataReadTimeout);
+                if (recData.Length != 8)
                 {
-                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 8, datetime.Length));
+                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 8, recData.Length));
                     return false;
                 }
             }
@@ -540,7 +540,7 @@ namespace SharpExModule
                 SetLastError("读取数据失败：" + ex.Message );
                 return false;
             }
-            if (CheckCrc(datetime))
+            if (CheckCrc(recData))
             {
                 return true;
             }
@@ -559,8 +559,8 @@ namespace SharpExModule
             }
             EmptyInputBuffer();
             EmptyOutputBuffer();
-            byte[] sendDate = new byte[8];
-            byte[] datetime;//自定义数据包
+            byte[] sendData = new byte[8];
+            byte[] recData;//自定义数据包
 
             byte[] tempValue;
             if (values == true)
@@ -572,17 +572,17 @@ namespace SharpExModule
                 tempValue = ShortToBytes((Int16)(0x0000));
             }
 
-            sendDate[4] = tempValue[0];
+            sendData[4] = tempValue[0];
 
-            BuildFrame(address, 0x05, start, 0, ref sendDate);
+            BuildFrame(address, 0x05, start, 0, ref sendData);
             try
             {
-                Write(sendDate, 0, sendDate.Length);
+                Write(sendData, 0, sendData.Length);
                 //读取数据
-                datetime = ReadDate(8, dataReadTimeout);
-                if (datetime.Length != 8)
+                recData = ReadDate(8, dataReadTimeout);
+                if (recData.Length != 8)
                 {
-                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 8, datetime.Length));
+                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 8, recData.Length));
                     return false;
                 }
             }
@@ -591,7 +591,7 @@ namespace SharpExModule
                 SetLastError("读取数据失败：" + ex.Message );
                 return false;
             }
-            if (CheckCrc(datetime))
+            if (CheckCrc(recData))
             {
                 return true;
             }
@@ -611,19 +611,19 @@ namespace SharpExModule
             }
             EmptyInputBuffer();
             EmptyOutputBuffer();
-            byte[] sendDate = new byte[8];//自定义数据包
+            byte[] sendData = new byte[8];//自定义数据包
 
-            BuildFrame(address, 0x03, start, len, ref sendDate); //发送数据包组建
+            BuildFrame(address, 0x03, start, len, ref sendData); //发送数据包组建
 
-            byte[] datetime;
+            byte[] recData;
             try
             {
-                Write(sendDate, 0, sendDate.Length);
+                Write(sendData, 0, sendData.Length);
                 //读取数据
-                datetime = ReadDate(5 + 2 * len, dataReadTimeout);
-                if (datetime.Length != 5 + 2 * len)
+                recData = ReadDate(5 + 2 * len, dataReadTimeout);
+                if (recData.Length != 5 + 2 * len)
                 {
-                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 5 + 2 * len, datetime.Length));
+                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 5 + 2 * len, recData.Length));
                     return false;
                 }
             }
@@ -632,11 +632,11 @@ namespace SharpExModule
                 SetLastError("读取数据失败：" + ex.Message );
                 return false;
             }
-            if (CheckCrc(datetime))
+            if (CheckCrc(recData))
             {
-                for (int i = 0; i < (datetime.Length - 5) / 2; i++)
+                for (int i = 0; i < (recData.Length - 5) / 2; i++)
                 {
-                    int m = Convert.ToInt32(ByteToHex(datetime[2 * i + 3]) + ByteToHex(datetime[2 * i + 4]), 16);
+                    int m = Convert.ToInt32(ByteToHex(recData[2 * i + 3]) + ByteToHex(recData[2 * i + 4]), 16);
                     // Words of 0x8000 and above are read as two's complement: 0xFFFE gives
                     // -(0xFFFF - 0xFFFE + 1) = -2.
                     if (m >= 0x8000)
@@ -645,9 +645,9 @@ namespace SharpExModule
                     }
                     else
                     {
-                        values[i] = datetime[2 * i + 3];
+                        values[i] = recData[2 * i + 3];
                         values[i] <<= 8;
-                        values[i] += datetime[2 * i + 4];
+                        values[i] += recData[2 * i + 4];
                     }
                 }
                 return true;
@@ -667,19 +667,19 @@ namespace SharpExModule
             }
             EmptyInputBuffer();
             EmptyOutputBuffer();
-            byte[] sendDate = new byte[8];//自定义数据包
+            byte[] sendData = new byte[8];//自定义数据包
 
-            BuildFrame(address, 0x04, start, len, ref sendDate); //发送数据包组建
+            BuildFrame(address, 0x04, start, len, ref sendData); //发送数据包组建
 
-            byte[] datetime;
+            byte[] recData;
             try
             {
-                Write(sendDate, 0, sendDate.Length);
+                Write(sendData, 0, sendData.Length);
                 //读取数据
-                datetime = ReadDate(5 + 2 * len, dataReadTimeout);
-                if (datetime.Length != 5 + 2 * len)
+                recData = ReadDate(5 + 2 * len, dataReadTimeout);
+                if (recData.Length != 5 + 2 * len)
                 {
-                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 5 + 2 * len, datetime.Length));
+                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 5 + 2 * len, recData.Length));
                     return false;
                 }
             }
@@ -688,20 +688,20 @@ namespace SharpExModule
                 SetLastError("读取数据失败：" + ex.Message );
                 return false;
             }
-            if (CheckCrc(datetime))
+            if (CheckCrc(recData))
             {
-                for (int i = 0; i < (datetime.Length - 5) / 2; i++)
+                for (int i = 0; i < (recData.Length - 5) / 2; i++)
                 {
-                    int m = Convert.ToInt32(ByteToHex(datetime[2 * i + 3]) + ByteToHex(datetime[2 * i + 4]), 16);
+                    int m = Convert.ToInt32(ByteToHex(recData[2 * i + 3]) + ByteToHex(recData[2 * i + 4]), 16);
                     if (m >= 0x8000)
                     {
                         values[i] = (Int16)Convert.ToInt32("-" + Convert.ToString(0xFFFF - m + 1));
                     }
                     else
                     {
-                        values[i] = datetime[2 * i + 3];
+                        values[i] = recData[2 * i + 3];
                         values[i] <<= 8;
-                        values[i] += datetime[2 * i + 4];
+                        values[i] += recData[2 * i + 4];
                     }
                 }
                 return true;
@@ -721,9 +721,9 @@ namespace SharpExModule
             }
             EmptyInputBuffer();
             EmptyOutputBuffer();
-            byte[] sendDate = new byte[8];//自定义数据包
+            byte[] sendData = new byte[8];//自定义数据包
 
-            byte[] datetime;
+            byte[] recData;
             double byteCount = values.Length / 8;
             if (values.Length % 8 == 0)
             {
@@ -733,15 +733,15 @@ namespace SharpExModule
             {
                 byteCount++;
             }
-            BuildFrame(address, 0x01, start, len, ref sendDate); //发送数据包组建
+            BuildFrame(address, 0x01, start, len, ref sendData); //发送数据包组建
             try
             {
-                Write(sendDate, 0, sendDate.Length);
+                Write(sendData, 0, sendData.Length);
                 //读取数据
-                datetime = ReadDate((Int32)(5 + byteCount), dataReadTimeout);
-                if (datetime.Length != 5 + (Int32)byteCount)
+                recData = ReadDate((Int32)(5 + byteCount), dataReadTimeout);
+                if (recData.Length != 5 + (Int32)byteCount)
                 {
-                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 5 + (Int32)byteCount, datetime.Length));
+                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 5 + (Int32)byteCount, recData.Length));
                     return false;
                 }
             }
@@ -750,14 +750,14 @@ namespace SharpExModule
                 SetLastError("读取数据失败：" + ex.Message );
                 return false;
             }
-            if (CheckCrc(datetime))
+            if (CheckCrc(recData))
             {
-                for (int i = 0; i < datetime.Length - 5; i++)
+                for (int i = 0; i < recData.Length - 5; i++)
                 {
 
                     // The binary string is padded to eight digits, so every bit of each byte is
                     // assigned; the j bound ignores padding bits in the last byte.
-                    String str = Convert.ToString(datetime[i + 3], 2).PadLeft(8, '0');
+                    String str = Convert.ToString(recData[i + 3], 2).PadLeft(8, '0');
                     for (int j = 0; j < str.Length && i * 8 + j < values.Length; j++)
                     {
                         try
@@ -795,9 +795,9 @@ namespace SharpExModule
             }
             EmptyInputBuffer();
             EmptyOutputBuffer();
-            byte[] sendDate = new byte[8];//自定义数据包
+            byte[] sendData = new byte[8];//自定义数据包
 
-            byte[] datetime;
+            byte[] recData;
             double byteCount = values.Length / 8;
             if (values.Length % 8 == 0)
             {
@@ -807,15 +807,15 @@ namespace SharpExModule
             {
                 byteCount++;
             }
-            BuildFrame(address, 0x02, start, len, ref sendDate); //发送数据包组建
+            BuildFrame(address, 0x02, start, len, ref sendData); //发送数据包组建
             try
             {
-                Write(sendDate, 0, sendDate.Length);
+                Write(sendData, 0, sendData.Length);
                 //读取数据
-                datetime = ReadDate((Int32)(5 + byteCount), dataReadTimeout);
-                if (datetime.Length != 5 + (Int32)byteCount)
+                recData = ReadDate((Int32)(5 + byteCount), dataReadTimeout);
+                if (recData.Length != 5 + (Int32)byteCount)
                 {
-                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 5 + (Int32)byteCount, datetime.Length));
+                    SetLastError(string.Format("从机返回的数据量不对，需求{0}字节，读到{1}字节", 5 + (Int32)byteCount, recData.Length));
                     return false;
                 }
             }
@@ -824,12 +824,12 @@ namespace SharpExModule
                 SetLastError("读取数据失败：" + ex.Message );
                 return false;
             }
-            if (CheckCrc(datetime))
+            if (CheckCrc(recData))
             {
-                for (int i = 0; i < datetime.Length - 5; i++)
+                for (int i = 0; i < recData.Length - 5; i++)
                 {
 
-                    String str = Convert.ToString(datetime[i + 3], 2).PadLeft(8, '0');
+                    String str = Convert.ToString(recData[i + 3], 2).PadLeft(8, '0');
                     for (int j = 0; j < str.Length && i * 8 + j < values.Length; j++)
                     {
                         try

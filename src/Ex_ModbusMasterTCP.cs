@@ -11,7 +11,7 @@ namespace SharpExModule
 {
     /// <summary>
     /// Modbus TCP master over a single socket. A background thread appends every received byte to
-    /// recDateByteArray. Each request method clears that buffer, sends one frame, then pulls back
+    /// recDataByteArray. Each request method clears that buffer, sends one frame, then pulls back
     /// exactly the reply length it expects. Status and error text go to errorStatusMessage rather
     /// than being thrown.
     /// </summary>
@@ -40,7 +40,7 @@ namespace SharpExModule
 
         private Thread threadRecData = null;
 
-        private List<byte> recDateByteArray = new List<byte>();
+        private List<byte> recDataByteArray = new List<byte>();
 
         private object threadLock = new object();
 
@@ -148,7 +148,7 @@ namespace SharpExModule
                 // misaligned.
                 lock (threadLock)                      //important,prevent data reading interference
                 {
-                    recDateByteArray.Clear();
+                    recDataByteArray.Clear();
                 }
                 threadRecData.IsBackground = true;
 
@@ -192,7 +192,7 @@ namespace SharpExModule
 
                 lock (threadLock)
                 {
-                    recDateByteArray.Clear();
+                    recDataByteArray.Clear();
                 }
                 this.SetErrorStatus("slave was closed");
                 return true;
@@ -226,7 +226,7 @@ namespace SharpExModule
                     }
                     lock (threadLock)         //to prevent reading interference
                     {
-                        recDateByteArray.AddRange(Ex_Byte.GetByteArrayLeft(recBufferArray, recLength));
+                        recDataByteArray.AddRange(Ex_Byte.GetByteArrayLeft(recBufferArray, recLength));
                     }
                 }
                 catch (Exception ex)
@@ -348,7 +348,7 @@ namespace SharpExModule
             {
                 lock (threadLock)
                 {
-                    recDateByteArray.Clear();
+                    recDataByteArray.Clear();
                 }
                 return true;
             }
@@ -423,8 +423,8 @@ namespace SharpExModule
             byte[] recData;
             lock (threadLock)
             {
-                recData = recDateByteArray.ToArray();
-                recDateByteArray.Clear();
+                recData = recDataByteArray.ToArray();
+                recDataByteArray.Clear();
             }
             return recData;
         }
@@ -449,10 +449,10 @@ namespace SharpExModule
             {
                 lock (threadLock)
                 {
-                    if (recDateByteArray.Count > 0)
+                    if (recDataByteArray.Count > 0)
                     {
-                        tmpArray.Add(recDateByteArray[0]);
-                        recDateByteArray.RemoveAt(0);
+                        tmpArray.Add(recDataByteArray[0]);
+                        recDataByteArray.RemoveAt(0);
                     }
                 }
                 if (sw.Elapsed.TotalMilliseconds >= timeOut) //delayTime setting
