@@ -85,12 +85,12 @@ namespace SharpExModule
             MD5 md5 = new MD5CryptoServiceProvider();
             byte[] buff = System.Text.Encoding.UTF8.GetBytes(str);
             byte[] result = md5.ComputeHash(buff);
-            string result1 = "";
+            string hex = "";
             for (int i = 0; i < result.Length; i++)
             {
-                result1 += result[i].ToString("x2");
+                hex += result[i].ToString("x2");
             }
-            return result1;
+            return hex;
         }
 
         private static string Md5(byte[] inputBytes)

@@ -72,9 +72,9 @@ namespace SharpExModule
                     logDirectory = Application.StartupPath + "\\Log";
                 }
 
-                string fn1 = logDirectory.Substring(0, 3);
-                string fn2 = logDirectory.Substring(3, logDirectory.Length - 3);
-                logDirectory = fn1 + Path.Combine(fn2.Split('\\')) + "\\";
+                string drive = logDirectory.Substring(0, 3);
+                string folders = logDirectory.Substring(3, logDirectory.Length - 3);
+                logDirectory = drive + Path.Combine(folders.Split('\\')) + "\\";
                 if (Directory.Exists(logDirectory) == false)
                 {
                     Directory.CreateDirectory(logDirectory);

@@ -180,9 +180,9 @@ namespace SharpExModule
         /// <param name="timeOut">超时[ms]</param>
         public string ReadDateText(int byteCount, int timeOut)
         {
-            var tagetString = Ex_ModbusHelp.byteArrayToHex(ReadDate(byteCount, timeOut));
-            SetErrorStatusMessage("客户端(串口)->读取数据成功->" + tagetString);
-            return tagetString;
+            var hexText = Ex_ModbusHelp.byteArrayToHex(ReadDate(byteCount, timeOut));
+            SetErrorStatusMessage("客户端(串口)->读取数据成功->" + hexText);
+            return hexText;
         }
 
         /// <summary>
@@ -539,12 +539,12 @@ namespace SharpExModule
             {
                 // Padded to eight digits, so the high zero bits are written too; the t bound ignores
                 // padding bits in the last byte.
-                string aa = Convert.ToString(buffer[i + 3], 2).PadLeft(8, '0');
-                for (int t = 0; t < aa.Length && p * 8 + t < values.Length; t++)
+                string bits = Convert.ToString(buffer[i + 3], 2).PadLeft(8, '0');
+                for (int t = 0; t < bits.Length && p * 8 + t < values.Length; t++)
                 {
                     try
                     {
-                        if (aa.Substring(aa.Length - t - 1, 1) == "1")
+                        if (bits.Substring(bits.Length - t - 1, 1) == "1")
                         {
                             values[p * 8 + t] = true;
                         }
@@ -600,12 +600,12 @@ namespace SharpExModule
             int p = 0;
             for (int i = 0; i < buffer.Length - 5; i++)
             {
-                string aa = Convert.ToString(buffer[i + 3], 2).PadLeft(8, '0');
-                for (int t = 0; t < aa.Length && p * 8 + t < values.Length; t++)
+                string bits = Convert.ToString(buffer[i + 3], 2).PadLeft(8, '0');
+                for (int t = 0; t < bits.Length && p * 8 + t < values.Length; t++)
                 {
                     try
                     {
-                        if (aa.Substring(aa.Length - t - 1, 1) == "1")
+                        if (bits.Substring(bits.Length - t - 1, 1) == "1")
                         {
                             values[p * 8 + t] = true;
                         }

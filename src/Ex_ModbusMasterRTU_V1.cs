@@ -636,12 +636,12 @@ namespace SharpExModule
             {
                 for (int i = 0; i < (recData.Length - 5) / 2; i++)
                 {
-                    int m = Convert.ToInt32(ByteToHex(recData[2 * i + 3]) + ByteToHex(recData[2 * i + 4]), 16);
+                    int word = Convert.ToInt32(ByteToHex(recData[2 * i + 3]) + ByteToHex(recData[2 * i + 4]), 16);
                     // Words of 0x8000 and above are read as two's complement: 0xFFFE gives
                     // -(0xFFFF - 0xFFFE + 1) = -2.
-                    if (m >= 0x8000)
+                    if (word >= 0x8000)
                     {
-                        values[i] = (Int16)Convert.ToInt32("-" + Convert.ToString(0xFFFF - m + 1));
+                        values[i] = (Int16)Convert.ToInt32("-" + Convert.ToString(0xFFFF - word + 1));
                     }
                     else
                     {
@@ -692,10 +692,10 @@ namespace SharpExModule
             {
                 for (int i = 0; i < (recData.Length - 5) / 2; i++)
                 {
-                    int m = Convert.ToInt32(ByteToHex(recData[2 * i + 3]) + ByteToHex(recData[2 * i + 4]), 16);
-                    if (m >= 0x8000)
+                    int word = Convert.ToInt32(ByteToHex(recData[2 * i + 3]) + ByteToHex(recData[2 * i + 4]), 16);
+                    if (word >= 0x8000)
                     {
-                        values[i] = (Int16)Convert.ToInt32("-" + Convert.ToString(0xFFFF - m + 1));
+                        values[i] = (Int16)Convert.ToInt32("-" + Convert.ToString(0xFFFF - word + 1));
                     }
                     else
                     {

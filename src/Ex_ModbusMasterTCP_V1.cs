@@ -117,9 +117,9 @@ namespace SharpExModule
 
             // Status is set to Connecting before the thread starts, so a caller polling connStatus
             // right after this call sees Connecting rather than Fail.
-            Thread o = new Thread(Connect);
+            Thread thread = new Thread(Connect);
             status = ConnStatus.Connecting;
-            o.Start();
+            thread.Start();
         }
 
         /// <summary>
@@ -288,15 +288,15 @@ namespace SharpExModule
             sendBuf[1] = requestHeader[1];
             sendBuf[2] = requestHeader[2];
             sendBuf[3] = requestHeader[3];
-            byte[] temp = ToBytes((short)(sendBuf.Length - 6));
-            if (temp.Length == 1)
+            byte[] lengthBytes = ToBytes((short)(sendBuf.Length - 6));
+            if (lengthBytes.Length == 1)
             {
-                sendBuf[5] = temp[0];
+                sendBuf[5] = lengthBytes[0];
             }
-            if (temp.Length == 2)
+            if (lengthBytes.Length == 2)
             {
-                sendBuf[4] = temp[0];
-                sendBuf[5] = temp[1];
+                sendBuf[4] = lengthBytes[0];
+                sendBuf[5] = lengthBytes[1];
             }
             sendBuf[6] = slave;
             sendBuf[7] = func;
@@ -507,12 +507,12 @@ namespace SharpExModule
                 // read from its right end; the bound ignores padding bits in the last byte.
                 for (int indexi = 0; indexi < recBuf.Length - 9; indexi++)
                 {
-                    string temp = Convert.ToString(recBuf[indexi + 9], 2).PadLeft(8, '0');
-                    for (int indexj = 0; indexj < temp.Length && indexi * 8 + indexj < values.Length; indexj++)
+                    string bits = Convert.ToString(recBuf[indexi + 9], 2).PadLeft(8, '0');
+                    for (int indexj = 0; indexj < bits.Length && indexi * 8 + indexj < values.Length; indexj++)
                     {
                         try
                         {
-                            if (temp.Substring(temp.Length - indexj - 1, 1) == StringResources.Lookup.wgHrXhKttG(88))
+                            if (bits.Substring(bits.Length - indexj - 1, 1) == StringResources.Lookup.wgHrXhKttG(88))
                             {
                                 values[indexi * 8 + indexj] = true;
                             }
@@ -585,12 +585,12 @@ namespace SharpExModule
             {
                 for (int indexi = 0; indexi < recBuf.Length - 9; indexi++)
                 {
-                    string temp = Convert.ToString(recBuf[indexi + 9], 2).PadLeft(8, '0');
-                    for (int indexj = 0; indexj < temp.Length && indexi * 8 + indexj < values.Length; indexj++)
+                    string bits = Convert.ToString(recBuf[indexi + 9], 2).PadLeft(8, '0');
+                    for (int indexj = 0; indexj < bits.Length && indexi * 8 + indexj < values.Length; indexj++)
                     {
                         try
                         {
-                            if (temp.Substring(temp.Length - indexj - 1, 1) == StringResources.Lookup.wgHrXhKttG(88))
+                            if (bits.Substring(bits.Length - indexj - 1, 1) == StringResources.Lookup.wgHrXhKttG(88))
                             {
                                 values[indexi * 8 + indexj] = true;
                             }
@@ -651,12 +651,12 @@ namespace SharpExModule
                 // 300.
                 for (int indexi = 0; indexi < (recBuf.Length - 9) / 2; indexi++)
                 {
-                    int tvalue = Convert.ToInt32(ToHexByte(recBuf[2 * indexi + 9]) + ToHexByte(recBuf[2 * indexi + 10]), 16);
+                    int word = Convert.ToInt32(ToHexByte(recBuf[2 * indexi + 9]) + ToHexByte(recBuf[2 * indexi + 10]), 16);
                     // Raw values of 32768 and above have the sign bit set and are converted
-                    // through 65536 - tvalue rather than by a plain shift.
-                    if (tvalue >= 32768)
+                    // through 65536 - word rather than by a plain shift.
+                    if (word >= 32768)
                     {
-                        values[indexi] = (short)Convert.ToInt32(StringResources.Lookup.wgHrXhKttG(1932) + Convert.ToString((65535 - tvalue + 1)));
+                        values[indexi] = (short)Convert.ToInt32(StringResources.Lookup.wgHrXhKttG(1932) + Convert.ToString((65535 - word + 1)));
                     }
                     else
                     {
@@ -707,10 +707,10 @@ namespace SharpExModule
             {
                 for (int indexi = 0; indexi < (recBuf.Length - 9) / 2; indexi++)
                 {
-                    int tvalue = Convert.ToInt32(ToHexByte(recBuf[2 * indexi + 9]) + ToHexByte(recBuf[2 * indexi + 10]), 16);
-                    if (tvalue >= 32768)
+                    int word = Convert.ToInt32(ToHexByte(recBuf[2 * indexi + 9]) + ToHexByte(recBuf[2 * indexi + 10]), 16);
+                    if (word >= 32768)
                     {
-                        values[indexi] = (short)Convert.ToInt32(StringResources.Lookup.wgHrXhKttG(1932) + Convert.ToString((65535 - tvalue + 1)));
+                        values[indexi] = (short)Convert.ToInt32(StringResources.Lookup.wgHrXhKttG(1932) + Convert.ToString((65535 - word + 1)));
                     }
                     else
                     {
@@ -739,20 +739,20 @@ namespace SharpExModule
             EmptyRecBuffer();
             byte[] sendBuf = new byte[requestHeader.Length + 6];
             byte[] recBuf = null;
-            byte[] hex = null;
+            byte[] valueBytes = null;
             if (values)
             {
                 // ToBytes(255) yields the single byte 0xFF. Byte 11 stays 0, so the value field is
                 // 0xFF00, the Modbus encoding for ON.
-                hex = ToBytes(255);
+                valueBytes = ToBytes(255);
             }
             else
             {
-                hex = ToBytes(0);
+                valueBytes = ToBytes(0);
             }
             // This is written before BuildRequest because BuildRequest leaves bytes 10-11
             // untouched for function 0x05.
-            sendBuf[10] = hex[0];
+            sendBuf[10] = valueBytes[0];
             BuildRequest(address, 0x05, start, 0x0000, ref sendBuf);
             try
             {
@@ -793,13 +793,13 @@ namespace SharpExModule
             EmptyRecBuffer();
             byte[] sendBuf = new byte[requestHeader.Length + 6];
             byte[] recBuf = null;
-            byte[] hex = ToBytes(values);
+            byte[] valueBytes = ToBytes(values);
             // ToBytes returns one byte for small values. In that case the shift form still places
             // the high and low bytes correctly.
-            if (hex.Length == 2)
+            if (valueBytes.Length == 2)
             {
-                sendBuf[10] = hex[0];
-                sendBuf[11] = hex[1];
+                sendBuf[10] = valueBytes[0];
+                sendBuf[11] = valueBytes[1];
             }
             else
             {
@@ -849,22 +849,22 @@ namespace SharpExModule
             EmptyRecBuffer();
 
             // Byte count rounded up. For example, 10 coils gives 2 bytes.
-            double ByteCount = values.Length / 8;
+            double byteCount = values.Length / 8;
             if (values.Length % 8 == 0)
             {
-                ByteCount = values.Length / 8;
+                byteCount = values.Length / 8;
             }
             else
             {
-                ByteCount++;
+                byteCount++;
             }
 
-            byte[] sendBuf = new byte[requestHeader.Length + 7 + (int)ByteCount];
+            byte[] sendBuf = new byte[requestHeader.Length + 7 + (int)byteCount];
             byte[] recBuf = null;
 
-            byte[] hex = ToBytes((short)ByteCount);
-            sendBuf[12] = hex[0];
-            string stemp = "";
+            byte[] countBytes = ToBytes((short)byteCount);
+            sendBuf[12] = countBytes[0];
+            string bits = "";
             int i = 13;
             // The loop runs one step past the end so that the last, partial byte is flushed. Each
             // bit is prepended, so values[0] ends up as the least significant bit of the first
@@ -872,35 +872,35 @@ namespace SharpExModule
             for (int indexi = 0; indexi <= values.Length; indexi++)
             {
                 // Every 8 bits, the collected binary text is turned into one data byte.
-                if (indexi % 8 == 0 && stemp != "")
+                if (indexi % 8 == 0 && bits != "")
                 {
-                    byte[] ttt = ToBytes((short)Convert.ToInt32(stemp, 2));
-                    sendBuf[i] = ttt[0];
+                    byte[] dataBytes = ToBytes((short)Convert.ToInt32(bits, 2));
+                    sendBuf[i] = dataBytes[0];
                     i++;
-                    stemp = "";
+                    bits = "";
                 }
                 if (indexi >= values.Length)
                 {
-                    if (stemp == "")
+                    if (bits == "")
                     {
-                        stemp = StringResources.Lookup.wgHrXhKttG(94);
+                        bits = StringResources.Lookup.wgHrXhKttG(94);
                     }
                     // The guard keeps the flush from writing past the buffer when the coil count
                     // is an exact multiple of 8.
                     if (i < sendBuf.Length)
                     {
-                        byte[] ttt = ToBytes((short)Convert.ToInt32(stemp, 2));
-                        sendBuf[i] = ttt[0];
+                        byte[] dataBytes = ToBytes((short)Convert.ToInt32(bits, 2));
+                        sendBuf[i] = dataBytes[0];
                     }
                     break;
                 }
                 if (values[indexi])
                 {
-                    stemp = StringResources.Lookup.wgHrXhKttG(88) + stemp;
+                    bits = StringResources.Lookup.wgHrXhKttG(88) + bits;
                 }
                 else
                 {
-                    stemp = StringResources.Lookup.wgHrXhKttG(94) + stemp;
+                    bits = StringResources.Lookup.wgHrXhKttG(94) + bits;
                 }
             }
 
@@ -949,13 +949,13 @@ namespace SharpExModule
             sendBuf[12] = (byte)(num * 2);
             for (int indexi = 0; indexi < num; indexi++)
             {
-                byte[] hex = ToBytes(values[indexi]);
+                byte[] valueBytes = ToBytes(values[indexi]);
                 // Big-endian per register. The single-byte result from ToBytes is handled by
                 // shifting, as in Write0x06.
-                if (hex.Length == 2)
+                if (valueBytes.Length == 2)
                 {
-                    sendBuf[13 + 2 * indexi] = hex[0];
-                    sendBuf[14 + 2 * indexi] = hex[1];
+                    sendBuf[13 + 2 * indexi] = valueBytes[0];
+                    sendBuf[14 + 2 * indexi] = valueBytes[1];
                 }
                 else
                 {

@@ -287,15 +287,15 @@ namespace SharpExModule.YFControl
                 // Only the field is toggled here; the redraw is marshalled to the UI thread with
                 // Invoke, and the sleep runs on this background task.
                 _SwitchStatus = !_SwitchStatus;
-                this.Invoke(new EventHandler(LoopTask_refesh));
+                this.Invoke(new EventHandler(LoopTask_refresh));
                 System.Threading.Thread.Sleep(_FlickerInterval);
             }
             // When blinking stops, the lamp always ends in the off state, whatever state it was in
             // before; it is redrawn on the UI thread, as in the loop.
             _SwitchStatus = false;
-            this.Invoke(new EventHandler(LoopTask_refesh));
+            this.Invoke(new EventHandler(LoopTask_refresh));
         }
-        void LoopTask_refesh(object sender, EventArgs e)
+        void LoopTask_refresh(object sender, EventArgs e)
         {
             Refresh();
         }
