@@ -59,7 +59,7 @@ namespace SharpExModule
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             finally
@@ -101,7 +101,7 @@ namespace SharpExModule
                     hex += hexOfByte.Substring(hexOfByte.Length - 2, 2);
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return null;
             }
@@ -130,7 +130,7 @@ namespace SharpExModule
                     arryByte[j] = Convert.ToByte(hexText.Substring(j * 2, 2), 16);
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Any non-hex pair makes the whole result an empty array, never a partial one.
                 return new Byte[0];
@@ -149,7 +149,7 @@ namespace SharpExModule
             {
                 num = Convert.ToInt64(hexText, 16);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Invalid or empty text gives 0, which cannot be told apart from a real "0".
                 return 0;
@@ -169,7 +169,7 @@ namespace SharpExModule
                 // Odd-length output gets a leading zero, so 0xABC becomes "0ABC".
                 if ((hex.Length % 2) != 0) hex = "0" + hex;//奇偶性调整
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return null;
             }
@@ -210,7 +210,7 @@ namespace SharpExModule
                     long d = 65535 - values[i] + 1;
                     objs[i] = (short)(values[i] > 32767 ? (d - d * 2) : values[i]);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
 
                     // Reached only if the cast overflows in a checked context; values above 32767

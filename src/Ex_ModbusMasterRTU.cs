@@ -432,8 +432,6 @@ namespace SharpExModule
             // with the reflected polynomial 0xA001 when the dropped bit was 1. Returns null for
             // empty input, so callers that append the result get nothing added.
             ushort crcResult = 0xFFFF;
-            byte crcByte16l = 0xFF;
-            byte crcByte16h = 0xFF;
             byte[] result = new byte[2];
 
             byte[] pDataArry = Ex_ModbusHelp.HexToByteArray(data);
@@ -456,8 +454,8 @@ namespace SharpExModule
             // The low byte goes first in the result, matching RTU wire order. For a CRC of 0x1234
             // this yields "3412", which checkCRC compares against the last four hex characters of
             // a frame.
-            result[1] = crcByte16h = (byte)((crcResult >> 8) & 0x00FF);
-            result[0] = crcByte16l = (byte)(crcResult & 0x00FF);
+            result[1] = (byte)((crcResult >> 8) & 0x00FF);
+            result[0] = (byte)(crcResult & 0x00FF);
 
             return Ex_ModbusHelp.byteArrayToHex(result);
         }

@@ -241,8 +241,6 @@ namespace SharpExModule
         {
             //0XFFFF
             ushort s_xor = 0xFFFF;
-            byte low = 0xFF;
-            byte high = 0xFF;
             if(crc.Length <= 1)
             {
                 return false;
@@ -265,8 +263,8 @@ namespace SharpExModule
                 }
             }
 
-            crc[1] = high = (byte)((s_xor >> 8) & 0xFF);
-            crc[0] = low = (byte)(s_xor & 0xFF);
+            crc[1] = (byte)((s_xor >> 8) & 0xFF);
+            crc[0] = (byte)(s_xor & 0xFF);
 
             return true;
         }
@@ -427,7 +425,7 @@ namespace SharpExModule
                 tempValue = ShortToBytes(values[i]);
                 if(tempValue.Length == 2)
                 {
-                    sendData[7 + 2 * i] = (byte)tempValue[0]; sendData[8 + 2 * i] = tempValue[1];
+                    sendData[7 + 2 * i] = tempValue[0]; sendData[8 + 2 * i] = tempValue[1];
                 }
                 else
                 {
@@ -565,11 +563,11 @@ namespace SharpExModule
             byte[] tempValue;
             if (values == true)
             {
-                tempValue = ShortToBytes((Int16)(0x00FF));
+                tempValue = ShortToBytes(0x00FF);
             }
             else
             {
-                tempValue = ShortToBytes((Int16)(0x0000));
+                tempValue = ShortToBytes(0x0000);
             }
 
             sendData[4] = tempValue[0];

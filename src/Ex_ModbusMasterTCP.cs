@@ -139,7 +139,7 @@ namespace SharpExModule
                 {
                     threadRecData.Abort();  //abort the receive thread 
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
 
@@ -165,7 +165,7 @@ namespace SharpExModule
                 {
                     connectSocket.Close();
                 }
-                catch (Exception ex1)
+                catch (Exception)
                 {
                 }
                 connStatus_ = ConnStatus.Fail;
@@ -197,7 +197,7 @@ namespace SharpExModule
                 this.SetErrorStatus("slave was closed");
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             return false;
@@ -229,7 +229,7 @@ namespace SharpExModule
                         recDataByteArray.AddRange(Ex_Byte.GetByteArrayLeft(recBufferArray, recLength));
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     this.CloseSlave();
                     Thread.Sleep(15);
@@ -518,7 +518,7 @@ namespace SharpExModule
                             values[i * 8 + j] = false;
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         values[i * 8 + j] = false;
                     }
@@ -571,7 +571,7 @@ namespace SharpExModule
                             values[i * 8 + j] = false;
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         values[i * 8 + j] = false;
                     }

@@ -288,7 +288,7 @@ namespace SharpExModule
             sendBuf[1] = requestHeader[1];
             sendBuf[2] = requestHeader[2];
             sendBuf[3] = requestHeader[3];
-            byte[] lengthBytes = ToBytes((short)(sendBuf.Length - 6));
+            byte[] lengthBytes = ToBytes((short)(sendBuf.Length - requestHeader.Length));
             if (lengthBytes.Length == 1)
             {
                 sendBuf[5] = lengthBytes[0];
@@ -300,14 +300,14 @@ namespace SharpExModule
             }
             sendBuf[6] = slave;
             sendBuf[7] = func;
-            sendBuf[8] = (byte)((int)startAddress >> 8);
-            sendBuf[9] = (byte)((int)startAddress);
+            sendBuf[8] = (byte)(startAddress >> 8);
+            sendBuf[9] = (byte)startAddress;
             // Only these function codes carry a quantity in bytes 10-11. For 0x05 and 0x06, the
             // value the caller wrote there beforehand is kept.
             if (func == 16 || func == 3 || func == 1 || func == 2 || func == 15 || func == 4)
             {
-                sendBuf[10] = (byte)((int)requestValues >> 8);
-                sendBuf[11] = (byte)((int)requestValues);
+                sendBuf[10] = (byte)(requestValues >> 8);
+                sendBuf[11] = (byte)requestValues;
             }
         }
         /// <summary>
@@ -428,7 +428,7 @@ namespace SharpExModule
                 ReportError(StringResources.Lookup.wgHrXhKttG(2732));
                 return new byte[0];
             }
-            while (!(newBytes.Count >= byteCount))
+            while (newBytes.Count < byteCount)
             {
                 lock (bufferLock)
                 {
