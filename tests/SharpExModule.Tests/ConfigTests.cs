@@ -3,7 +3,7 @@ using System.IO;
 using SharpExModule;
 using Xunit;
 
-// Job 4: INI settings through the kernel32 stand-in.
+// INI settings through the kernel32 stand-in.
 public class ConfigTests : IDisposable
 {
     readonly string folder = Path.Combine(Path.GetTempPath(), "sharpex-ini-" + Guid.NewGuid().ToString("N"));

@@ -3,7 +3,7 @@ using System.IO;
 using SharpExModule;
 using Xunit;
 
-// Job 5: XML settings.
+// XML settings.
 public class ConfigXmlTests : IDisposable
 {
     readonly string folder = Path.Combine(Path.GetTempPath(), "sharpex-xml-" + Guid.NewGuid().ToString("N"));

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using SharpExModule;
 using Xunit;
 
-// Jobs 7 and 9: files, the file dialogs (under Xvfb) and the high-speed log.
+// Files, the file dialogs (under Xvfb) and the high-speed log.
 [Collection("UI")]
 public class FileLogTests : IDisposable
 {

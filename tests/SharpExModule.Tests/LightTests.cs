@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using SharpExModule.YFControl;
 using Xunit;
 
-// Job 15: the Light indicator in a shown Form under Xvfb.
+// The Light indicator in a shown Form under Xvfb.
 [Collection("UI")]
 public class LightTests
 {

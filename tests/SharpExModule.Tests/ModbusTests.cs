@@ -10,7 +10,7 @@ using System.Threading;
 using SharpExModule;
 using Xunit;
 
-// Jobs 11 to 14: the four Modbus masters against the slave stand-in (stubs/modbus_slave.c),
+// The four Modbus masters against the slave stand-in (stubs/modbus_slave.c),
 // served on TCP at 127.0.0.1 and as RTU on one end of a socat pty pair.
 public class ModbusDevices : IDisposable
 {

@@ -4,7 +4,7 @@ using System.Text;
 using SharpExModule;
 using Xunit;
 
-// Jobs 1, 2, 3 and 6: byte arrays, text to numbers, GB2312 <-> UTF-8, encryption.
+// Byte arrays, text to numbers, GB2312 <-> UTF-8, encryption.
 public class TextTests
 {
     [Fact]

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using SharpExModule;
 using Xunit;
 
-// Job 10: Modbus helpers, and serial port names from the registry stand-in.
+// Modbus helpers, and serial port names from the registry stand-in.
 public class ModbusHelpTests
 {
     [Fact]
@@ -42,7 +42,7 @@ public class ModbusHelpTests
     }
 }
 
-// Job 8: rounded corners through the gdi32/user32 stand-in, and PerformDelegate; under Xvfb.
+// Rounded corners through the gdi32/user32 stand-in, and PerformDelegate; under Xvfb.
 [Collection("UI")]
 public class FormTests
 {
